@@ -15,6 +15,7 @@ using System.Xml.XPath;
 using System.Net.NetworkInformation;
 using System.Net;
 using System.Net.Sockets;
+using IUPnPDevice = UPNPAVTOOLKITlib.IUPnPDevice;
 
 namespace DMCStack.MediaRenderer
 {
@@ -317,7 +318,7 @@ namespace DMCStack.MediaRenderer
 	                        transport.Unadvise(transportInstanceId, this);
 	                        eventsAttached = false;
 	                        if (transport != null)
-	                            Marshal.ReleaseComObject(transport);
+	                            Marshal.ReleaseComObject(transport.Transport);
 	                        if (connectionManager != null)
 	                            Marshal.ReleaseComObject(connectionManager);
 	                        connID = -1;
@@ -337,7 +338,7 @@ namespace DMCStack.MediaRenderer
                             transport.Unadvise(transportInstanceId, this);
                             eventsAttached = false;
                             if (transport != null)
-                                Marshal.ReleaseComObject(transport);
+                                Marshal.ReleaseComObject(transport.Transport);
                             if (connectionManager != null)
                                 Marshal.ReleaseComObject(connectionManager);
                             connID = -1;

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using System.IO;
 using DMCStack.Utils;
 
-using DMCStack.Combo;
 using DMCStack.Common;
 using DMCStack.MediaServerAggregation;
 namespace DMCStack.MediaRenderer

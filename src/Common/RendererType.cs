@@ -1,0 +1,7 @@
+namespace DMCStack.Common
+{
+    public enum RendererType
+    {
+        LOCAL
+    }
+}

@@ -1,0 +1,10 @@
+using DMCStack.Common;
+using DMCStack.MediaRenderer;
+
+namespace DMCStack.Formats
+{
+    public interface IResolutionSelector
+    {
+        Resolution GetBestResolution(Renderer renderer, PlayListItem item);
+    }
+}

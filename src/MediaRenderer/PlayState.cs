@@ -1,0 +1,12 @@
+namespace DMCStack.MediaRenderer
+{
+    public enum PlayState
+    {
+        Play,
+        Pause,
+        Stopped,
+        Transitioning,
+        NoMediaPresent,
+        UnKnown
+    }
+}

@@ -1,0 +1,8 @@
+namespace DMCStack.MediaRenderer
+{
+    public enum StandardError
+    {
+        Generic,
+        FormatNotSupported
+    }
+}

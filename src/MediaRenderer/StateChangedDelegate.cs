@@ -1,0 +1,4 @@
+namespace DMCStack.MediaRenderer
+{
+    public delegate void StateChangedDelegate(string message, string value);
+}
