@@ -26,7 +26,8 @@ namespace UPNPLib
             {
                 string folder = Environment.GetEnvironmentVariable("UPNP_DEVICES");
                 if (string.IsNullOrEmpty(folder))
-                    folder = Path.Combine(Path.GetDirectoryName(typeof(DeviceHost).Assembly.Location), "devices");
+                    // CodeBase, not Location, which a shadow copy moves away from the folder.
+                    folder = Path.Combine(Path.GetDirectoryName(new Uri(typeof(DeviceHost).Assembly.CodeBase).LocalPath), "devices");
                 return Path.GetFullPath(folder);
             }
         }

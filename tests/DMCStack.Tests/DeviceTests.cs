@@ -1,0 +1,43 @@
+using System.Net;
+using DMCStack.MediaRenderer;
+using DMCStack.MediaServer;
+using Xunit;
+
+namespace DMCStack.Tests
+{
+    public class DeviceTests
+    {
+        private const string RendererUDN = "uuid:5f8e0b7a-1c2d-4e3f-9a0b-00000000d001";
+        private const string ServerUDN = "uuid:5f8e0b7a-1c2d-4e3f-9a0b-00000000d002";
+
+        [Fact]
+        public void RendererManagerFindsTheRendererByUDN()
+        {
+            RendererManager manager = new RendererManager();
+            Renderer renderer = manager.FindByUDN(RendererUDN);
+
+            Assert.Equal("Stand-in Renderer", renderer.Name);
+            Assert.Equal("Stand-in media renderer", renderer.Description);
+            Assert.Equal(IPAddress.Loopback, renderer.IPAddress);
+            Assert.Equal(0, renderer.MinVolume);
+            Assert.Equal(60, renderer.MaxVolume);
+            Assert.True(manager.CheckAccess(RendererUDN));
+            Assert.Null(manager.FindByUDN("uuid:no-such-device"));
+            Assert.False(manager.CheckAccess("uuid:no-such-device"));
+        }
+
+        [Fact]
+        public void ServerManagerFindsTheServerByUDN()
+        {
+            ServerManager manager = new ServerManager();
+            Server server = manager.FindByUDN(ServerUDN);
+
+            Assert.Equal("Media Library (stand-in)", server.Name);
+            Assert.Equal("Stand-in Media Server", server.ModelName);
+            Assert.Equal(IPAddress.Loopback, server.IPAddress);
+            Assert.True(manager.CheckAccess(ServerUDN));
+            Assert.Null(manager.FindByUDN("uuid:no-such-device"));
+            Assert.False(manager.CheckAccess("uuid:no-such-device"));
+        }
+    }
+}
