@@ -44,7 +44,7 @@ namespace DMCStack.Common
                     Type wmlssClassType = assembly.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object wmlssClassObject = assembly.CreateInstance(wmlssClassType.FullName);
                     // new object[1] passes a single argument whose value is null.
-                    wmlssClassType.InvokeMember("showShareMediaCPL", BindingFlags.Public | BindingFlags.InvokeMethod, null, wmlssClassObject, new object[1]);
+                    wmlssClassType.InvokeMember("showShareMediaCPL", BindingFlags.Public | BindingFlags.Instance | BindingFlags.InvokeMethod, null, wmlssClassObject, new object[1]);
                 }
             }
             catch (Exception ex)
@@ -70,8 +70,8 @@ namespace DMCStack.Common
                 {
                     Type wmlssClassType = assembly.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object wmlssClassObject = assembly.CreateInstance(wmlssClassType.FullName);
-                    wmlssClassType.InvokeMember("userHomeMediaSharingState", BindingFlags.Public | BindingFlags.SetProperty, null, wmlssClassObject, new object[] { value });
-                    wmlssClassType.InvokeMember("allowSharingToAllDevices", BindingFlags.Public | BindingFlags.SetProperty, null, wmlssClassObject, new object[] { value });
+                    wmlssClassType.InvokeMember("userHomeMediaSharingState", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null, wmlssClassObject, new object[] { value });
+                    wmlssClassType.InvokeMember("allowSharingToAllDevices", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null, wmlssClassObject, new object[] { value });
                 }
             }
             catch (Exception ex)
@@ -94,7 +94,7 @@ namespace DMCStack.Common
                     object wmlssClassObject = assembly.CreateInstance(wmlssClassType.FullName);
                     // Errors are logged and swallowed, so the caller cannot tell whether the
                     // device was authorized.
-                    wmlssClassType.InvokeMember("setAuthorizationState", BindingFlags.Public | BindingFlags.InvokeMethod, null, wmlssClassObject, new object[] { MacAddress, flag });
+                    wmlssClassType.InvokeMember("setAuthorizationState", BindingFlags.Public | BindingFlags.Instance | BindingFlags.InvokeMethod, null, wmlssClassObject, new object[] { MacAddress, flag });
                 }
             }
             catch (Exception ex)
@@ -119,7 +119,7 @@ namespace DMCStack.Common
                 {
                     Type wmlssClassType = assembly.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object wmlssClassObject = assembly.CreateInstance(wmlssClassType.FullName);
-                    return (bool)wmlssClassType.InvokeMember("userHomeMediaSharingState", BindingFlags.Public | BindingFlags.GetProperty, null, wmlssClassObject, null);
+                    return (bool)wmlssClassType.InvokeMember("userHomeMediaSharingState", BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty, null, wmlssClassObject, null);
                 }
                 
             }
@@ -144,7 +144,7 @@ namespace DMCStack.Common
                 {
                     Type wmlssClassType = assembly.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object wmlssClassObject = assembly.CreateInstance(wmlssClassType.FullName);
-                    return (string)wmlssClassType.InvokeMember("userHomeMediaSharingLibraryName", BindingFlags.Public | BindingFlags.GetProperty, null, wmlssClassObject, null);
+                    return (string)wmlssClassType.InvokeMember("userHomeMediaSharingLibraryName", BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty, null, wmlssClassObject, null);
                 }
             }
             catch (Exception ex)
@@ -167,7 +167,7 @@ namespace DMCStack.Common
                 {
                     Type wmlssClassType = assembly.GetType("WMLSS.WindowsMediaLibrarySharingServicesClass");
                     object wmlssClassObject = assembly.CreateInstance(wmlssClassType.FullName);
-                    wmlssClassType.InvokeMember("userHomeMediaSharingLibraryName", BindingFlags.Public | BindingFlags.SetProperty, null, wmlssClassObject, new object[] {name});
+                    wmlssClassType.InvokeMember("userHomeMediaSharingLibraryName", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null, wmlssClassObject, new object[] {name});
                 }
             }
             catch (Exception ex)
