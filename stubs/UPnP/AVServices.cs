@@ -143,9 +143,26 @@ namespace UPNPAVTOOLKITlib
         }
     }
 
-    public class AVConnectionManagerClass
+    /// <summary>
+    /// A service client, usable once the connection manager has bound it to a renderer.
+    /// </summary>
+    public abstract class RendererService
     {
-        private RendererState state;
+        internal RendererState State;
+
+        internal RendererState Bound
+        {
+            get
+            {
+                if (State == null)
+                    throw UPnPError.Create(401, "Not initialised");
+                return State;
+            }
+        }
+    }
+
+    public class AVConnectionManagerClass : RendererService
+    {
 
         /// <summary>
         /// Binds this client and the given transport and rendering control clients to the
@@ -156,19 +173,9 @@ namespace UPNPAVTOOLKITlib
             var renderer = pRendererDevice as UPnPDeviceClass;
             if (renderer == null || pServerDevice == null)
                 throw UPnPError.Create(402, "Invalid device");
-            state = RendererState.For(renderer);
-            ((AVTransportClass)pAVTransport).State = state;
-            ((RenderingControlClass)pRenderingControl).State = state;
-        }
-
-        private RendererState Bound
-        {
-            get
-            {
-                if (state == null)
-                    throw UPnPError.Create(401, "Not initialised");
-                return state;
-            }
+            State = RendererState.For(renderer);
+            ((AVTransportClass)pAVTransport).State = State;
+            ((RenderingControlClass)pRenderingControl).State = State;
         }
 
         public void GetProtocolInfo(ref string pSource, ref string pSink)
@@ -181,27 +188,15 @@ namespace UPNPAVTOOLKITlib
         {
             lock (Bound.Sync)
             {
-                pConnectionID = ++state.LastConnectionID;
+                pConnectionID = ++State.LastConnectionID;
                 pAVTransportID = pConnectionID;
                 pRcsID = pConnectionID;
             }
         }
     }
 
-    public class RenderingControlClass : IRenderingControlInit
+    public class RenderingControlClass : RendererService, IRenderingControlInit
     {
-        internal RendererState State;
-
-        private RendererState Bound
-        {
-            get
-            {
-                if (State == null)
-                    throw UPnPError.Create(401, "Not initialised");
-                return State;
-            }
-        }
-
         public void Advise(int InstanceID, IEventSink2 pSubscriber)
         {
             lock (Bound.Sync)

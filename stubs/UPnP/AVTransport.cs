@@ -61,21 +61,10 @@ namespace UPNPAVTOOLKITlib
         string TransportStatus { get; }
     }
 
-    public class AVTransportClass : AVTransport, IAVTransportInit
+    public class AVTransportClass : RendererService, AVTransport, IAVTransportInit
     {
         private const string NotImplemented = "NOT_IMPLEMENTED";
         private const int CounterNotImplemented = int.MaxValue;
-        internal RendererState State;
-
-        private RendererState Bound
-        {
-            get
-            {
-                if (State == null)
-                    throw UPnPError.Create(401, "Not initialised");
-                return State;
-            }
-        }
 
         private bool HasMedia
         {

@@ -65,43 +65,40 @@ namespace UPNPLib
         string ServiceTypeIdentifier { get; }
     }
 
-    public class UPnPServices : IEnumerable
+    /// <summary>
+    /// A read-only list of what the finder or a device hands out.
+    /// </summary>
+    public class UPnPList<T> : IEnumerable
     {
-        private readonly List<IUPnPService> services;
+        private readonly List<T> items;
 
-        internal UPnPServices(List<IUPnPService> services)
+        internal UPnPList(List<T> items)
         {
-            this.services = services;
+            this.items = items;
         }
 
         public int Count
         {
-            get { return services.Count; }
+            get { return items.Count; }
         }
 
         public IEnumerator GetEnumerator()
         {
-            return services.GetEnumerator();
+            return items.GetEnumerator();
         }
     }
 
-    public class UPnPDevices : IEnumerable
+    public class UPnPServices : UPnPList<IUPnPService>
     {
-        private readonly List<UPnPDevice> devices;
-
-        internal UPnPDevices(List<UPnPDevice> devices)
+        internal UPnPServices(List<IUPnPService> services) : base(services)
         {
-            this.devices = devices;
         }
+    }
 
-        public int Count
+    public class UPnPDevices : UPnPList<UPnPDevice>
+    {
+        internal UPnPDevices(List<UPnPDevice> devices) : base(devices)
         {
-            get { return devices.Count; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return devices.GetEnumerator();
         }
     }
 
