@@ -11,9 +11,7 @@ namespace NETWORKLIST
 {
     public enum NLM_ENUM_NETWORK
     {
-        NLM_ENUM_NETWORK_CONNECTED = 1,
-        NLM_ENUM_NETWORK_DISCONNECTED = 2,
-        NLM_ENUM_NETWORK_ALL = 3
+        NLM_ENUM_NETWORK_CONNECTED = 1
     }
 
     public enum NLM_NETWORK_CATEGORY
@@ -42,13 +40,10 @@ namespace NETWORKLIST
     public class NetworkListManagerClass
     {
         /// <summary>
-        /// Connected networks are the interfaces that are up and not loopback; this stand-in knows
-        /// of no disconnected ones.
+        /// Connected networks are the interfaces that are up and not loopback.
         /// </summary>
         public IEnumerable GetNetworks(NLM_ENUM_NETWORK Flags)
         {
-            if (Flags == NLM_ENUM_NETWORK.NLM_ENUM_NETWORK_DISCONNECTED)
-                return new INetwork[0];
             return NetworkInterface.GetAllNetworkInterfaces()
                 .Where(i => i.OperationalStatus == OperationalStatus.Up && i.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                 .Select(i => (INetwork)new Network()).ToList();
