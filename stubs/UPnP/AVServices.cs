@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using UPNPLib;
@@ -72,7 +71,16 @@ namespace UPNPAVTOOLKITlib
         }
 
         /// <summary>
-        /// Playback time; reaching the end of the media stops the transport.
+        /// Stops the transport once playback has reached the end of the media.
+        /// </summary>
+        private void StopAtEnd()
+        {
+            if (State == "PLAYING" && Duration > TimeSpan.Zero && position + playing.Elapsed >= Duration)
+                SetState("STOPPED", TimeSpan.Zero);
+        }
+
+        /// <summary>
+        /// Playback time, after the end of the media has been taken into account.
         /// </summary>
         internal TimeSpan Position
         {
@@ -80,13 +88,8 @@ namespace UPNPAVTOOLKITlib
             {
                 lock (Sync)
                 {
-                    TimeSpan now = position + playing.Elapsed;
-                    if (State == "PLAYING" && Duration > TimeSpan.Zero && now >= Duration)
-                    {
-                        SetState("STOPPED", TimeSpan.Zero);
-                        return TimeSpan.Zero;
-                    }
-                    return now;
+                    StopAtEnd();
+                    return position + playing.Elapsed;
                 }
             }
         }
@@ -100,7 +103,7 @@ namespace UPNPAVTOOLKITlib
             {
                 lock (Sync)
                 {
-                    TimeSpan now = Position;
+                    StopAtEnd();
                     return State;
                 }
             }
@@ -163,7 +166,6 @@ namespace UPNPAVTOOLKITlib
 
     public class AVConnectionManagerClass : RendererService
     {
-
         /// <summary>
         /// Binds this client and the given transport and rendering control clients to the
         /// renderer.

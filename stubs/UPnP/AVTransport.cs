@@ -116,8 +116,8 @@ namespace UPNPAVTOOLKITlib
             {
                 XNamespace avt = "urn:schemas-upnp-org:metadata-1-0/AVT/";
                 return new XElement(avt + "Event", new XElement(avt + "InstanceID", new XAttribute("val", 0),
-                    new XElement(avt + "TransportState", new XAttribute("val", Bound.State)),
-                    new XElement(avt + "CurrentTransportActions", new XAttribute("val", Bound.Actions)))).ToString(SaveOptions.DisableFormatting);
+                    new XElement(avt + "TransportState", new XAttribute("val", TransportState)),
+                    new XElement(avt + "CurrentTransportActions", new XAttribute("val", CurrentTransportActions)))).ToString(SaveOptions.DisableFormatting);
             }
         }
         public string NextAVTransportURI { get { return Bound.NextURI; } }
