@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -6,8 +7,20 @@ using Xunit;
 
 namespace DMCStack.Tests
 {
-    public class UserSettingsTests
+    public class UserSettingsTests : IDisposable
     {
+        // The per-user settings file as the test found it (null when there was none), put back
+        // after each test.
+        private readonly string before = File.Exists(UserSettings.Instance.AppSettingsFileName) ? File.ReadAllText(UserSettings.Instance.AppSettingsFileName) : null;
+
+        public void Dispose()
+        {
+            if (before == null)
+                File.Delete(UserSettings.Instance.AppSettingsFileName);
+            else
+                File.WriteAllText(UserSettings.Instance.AppSettingsFileName, before);
+        }
+
         private static string SettingsFile(string elements)
         {
             return UserFolder.Write(UserSettings.Instance.AppSettingsFileName, "<Settings>" + elements + "</Settings>");
@@ -17,6 +30,7 @@ namespace DMCStack.Tests
         public void SavedSettingsAreReadBackFromThePerUserFile()
         {
             UserSettings settings = UserSettings.Instance;
+            settings.ServerConfigList.Clear();
             settings.SlideShowTimeout = 9;
             settings.ShowSharingOptions = false;
             settings.LocalPlayerOn = false;
