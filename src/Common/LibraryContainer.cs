@@ -839,7 +839,9 @@ namespace DMCStack.Common
 
                     // Every res entry becomes a Resource, subtitle and thumbnail ones included.
                     // The loop relies on GetPropertyString returning null past the last index.
-                    // Missing bitrate, duration or resolution become "0".
+                    // Missing bitrate, duration or resolution become "0". The list is rebuilt, so
+                    // a second assignment does not list the resources twice.
+                    resourceItems.Clear();
                     i = 0;
                     while (true)
                     {
@@ -951,10 +953,10 @@ namespace DMCStack.Common
         public Server Server
         {
             // Looks the server up only once and caches it. It stays null when no manager was
-            // supplied.
+            // supplied or the manager does not list the UDN.
             get
             {
-                if (server == null && manager != null)
+                if (server == null && manager != null && manager.Present(UniqueDeviceName))
                 {
                     server = manager.GetActiveByUDN(UniqueDeviceName);
                 }

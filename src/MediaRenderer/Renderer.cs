@@ -479,6 +479,11 @@ namespace DMCStack.MediaRenderer
 					string.Format("MaxVolume Exception Path : {0}", strScpPath));
 				return this.MaxVolume;
 			}
+			finally
+			{
+				if (streamReader != null) streamReader.Close();
+				if (webResponse != null) webResponse.Close();
+			}
 		}
 		
 		public int MinVolume { get; set; }

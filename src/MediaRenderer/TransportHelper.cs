@@ -177,8 +177,7 @@ namespace DMCStack.MediaRenderer
         }
         public string CurrentTrackURI
         {
-            // Returns the track metadata, not the URI.
-            get { return _transport.CurrentTrackMetaData; }
+            get { return _transport.CurrentTrackURI; }
         }
         public string CurrentTransportActions
         {

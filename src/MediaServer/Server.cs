@@ -442,7 +442,7 @@ namespace DMCStack.MediaServer
         /// <summary>
         /// Makes the same checks as IsValid, but a server that is still listed yet unreachable is
         /// reported as removed. That drops it from the manager and notifies observers.
-        /// ServerManager must be set; ServerAdded sets it.
+        /// ServerManager must be set; ServerAdded and FindByUDN set it.
         /// </summary>
         public bool Validate()
         {

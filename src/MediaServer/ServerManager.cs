@@ -66,6 +66,7 @@ namespace DMCStack.MediaServer
                 IUPnPDevice inDevice = (IUPnPDevice)device;
                 Server server = new Server()
                 {
+                    ServerManager = this,
                     InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)device,
                     UniqueDeviceName = inDevice.UniqueDeviceName,
                     Name = Helper.FormatFriendlyName(inDevice.FriendlyName),
@@ -86,6 +87,7 @@ namespace DMCStack.MediaServer
                     { 
                         Server server = new Server()
                         {
+                            ServerManager = this,
                             InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)_device.Value,
                             UniqueDeviceName = ((IUPnPDevice)_device.Value).UniqueDeviceName,
                             Name = Helper.FormatFriendlyName(((IUPnPDevice)_device.Value).FriendlyName),

@@ -636,11 +636,10 @@ using DMCStack.Utils;
 							if (server != null)
 								result.Server = server;
 
-							// Only dc: and upnp: prefixes are stripped here. A "dlna:" prefix
-							// stays in the text handed to the parsers.
 							string xml = item[4].ToString();
 							xml = xml.Replace("dc:", "");
 							xml = xml.Replace("upnp:", "");
+							xml = xml.Replace("dlna:", "");
 							
 
 							if (result.Type == DMCStack.Common.LibraryObjectType.AudioItem)
@@ -817,6 +816,7 @@ using DMCStack.Utils;
 
 			var resourceItems = didlRoot.Descendants("res").Select(resItem => resItem);
 			int firstIndex = 0;	          
+			bool hasSubTitle = false;
 
 			foreach (var resItem in resourceItems)
 			{
@@ -830,8 +830,9 @@ using DMCStack.Utils;
 
 				// SetSubtitle resets the SubTitle flag on every res that is not a subtitle. So the
 				// flag reflects only the res being looked at, while SubTitlePath keeps the last
-				// subtitle found.
+				// subtitle found; after the loop the flag says whether any res was a subtitle.
 				SetSubtitle(resItem, ref item);
+				hasSubTitle |= item.SubTitle;
 
 				// A subtitle res is never added as a playable resource.
 				if (!item.SubTitle)
@@ -850,6 +851,7 @@ using DMCStack.Utils;
 					}		
 				}
 			}
+			item.SubTitle = hasSubTitle;
 		}
 
 		/// <summary>

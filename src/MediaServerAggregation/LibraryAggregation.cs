@@ -252,10 +252,10 @@ namespace DMCStack.MediaServerAggregation
                         }
 					}
 				}
-                // The local server is recognised by its UDN containing the local UUID. Its content
-                // comes from the database on a BackgroundWorker, not from a browse thread, so it
-                // never enters threadList or threadQueue.
-                if (server.UniqueDeviceName.Contains(DMSSQLControl.Instance.GetUUID()))
+                // The local server is recognised by its UDN containing the local UUID, when one is
+                // known. Its content comes from the database on a BackgroundWorker, not from a
+                // browse thread, so it never enters threadList or threadQueue.
+                if (DMSSQLControl.Instance.GetUUID() != "" && server.UniqueDeviceName.Contains(DMSSQLControl.Instance.GetUUID()))
 				{
 					DMCStack.Utils.FileLogger.Instance.Log(LogLevel.OFF, "StartAggregation MyServerCheck ::: server.UniqueDeviceName :: " + server.UniqueDeviceName);
 					DMCStack.Utils.FileLogger.Instance.Log(LogLevel.OFF, "StartAggregation MyServerCheck ::: DMSSQLControl.Instance.GetUUID :: " + DMSSQLControl.Instance.GetUUID());
@@ -1230,11 +1230,11 @@ namespace DMCStack.MediaServerAggregation
 			{
                 set = this.threadList.FirstOrDefault(ts => ts.Equals((ThreadInfo)sender));
 
-                if (this.AggregationCompleted != null)
-                    this.AggregationCompleted(set.MyServer);
-
                 if (set != null)
                 {
+                    if (this.AggregationCompleted != null)
+                        this.AggregationCompleted(set.MyServer);
+
                     this.threadList.Remove(set);
                 }
 
@@ -1242,9 +1242,12 @@ namespace DMCStack.MediaServerAggregation
                 {
                     this.OneAggregationUpdated(this, new EventArgs());
                 }
-                this.StopThread(set);
-                set.MyThread = null;
-                set = null;
+                if (set != null)
+                {
+                    this.StopThread(set);
+                    set.MyThread = null;
+                    set = null;
+                }
 			}
 
 			ThreadInfo threadInfo;

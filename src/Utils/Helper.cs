@@ -238,6 +238,7 @@ namespace DMCStack.Utils
                         throw new StandardErrorException(StandardError.Generic);
                     }
 
+                    tcp.EndConnect(result);
                     return true;
                 }
                 catch (System.Runtime.InteropServices.InvalidComObjectException ex)

@@ -1,6 +1,8 @@
 using System.Net;
+using System.Net.Sockets;
 using DMCStack.MediaRenderer;
 using DMCStack.MediaServer;
+using DMCStack.Utils;
 using Xunit;
 
 namespace DMCStack.Tests
@@ -14,6 +16,9 @@ namespace DMCStack.Tests
         public void RendererManagerFindsTheRendererByUDN()
         {
             RendererManager manager = new RendererManager();
+            // Each lookup reads the volume range from the description again.
+            manager.FindByUDN(RendererUDN);
+            manager.FindByUDN(RendererUDN);
             Renderer renderer = manager.FindByUDN(RendererUDN);
 
             Assert.Equal("Stand-in Renderer", renderer.Name);
@@ -36,8 +41,34 @@ namespace DMCStack.Tests
             Assert.Equal("Stand-in Media Server", server.ModelName);
             Assert.Equal(IPAddress.Loopback, server.IPAddress);
             Assert.True(manager.CheckAccess(ServerUDN));
+            Assert.True(server.Validate());
             Assert.Null(manager.FindByUDN("uuid:no-such-device"));
             Assert.False(manager.CheckAccess("uuid:no-such-device"));
+        }
+
+        [Fact]
+        public void ADeviceWhosePortRefusesTheConnectionIsNotAccessible()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            Assert.False(Helper.IsDeviceAccessible(new ClosedDevice { Url = "http://127.0.0.1:" + port + "/description.xml" }));
+        }
+
+        /// <summary>
+        /// A device whose description URL points at a port nothing listens on.
+        /// </summary>
+        private class ClosedDevice : UPNPAVTOOLKITlib.IUPnPDevice, UPNPLib.IUPnPDeviceDocumentAccess
+        {
+            public string Url;
+            public string FriendlyName { get { return "Closed"; } }
+            public string ModelName { get { return null; } }
+            public string ModelNumber { get { return null; } }
+            public string Description { get { return null; } }
+            public string ModelURL { get { return null; } }
+            public string GetDocumentURL() { return Url; }
         }
     }
 }
