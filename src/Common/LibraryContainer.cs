@@ -1353,7 +1353,7 @@ namespace DMCStack.Common
             if (Server == null && manager != null)
             {
                 // Uses FindByUDN, whereas the Server getter uses GetActiveByUDN.
-                Server = manager.FindByUDN(UniqueDeviceName);
+                server = manager.FindByUDN(UniqueDeviceName);
             }
 
             if (Server == null)
