@@ -676,7 +676,7 @@ namespace DMCStack.Common
                     server = manager.GetActiveByUDN(UniqueDeviceName);
                 }
 
-                return server.Name;
+                return server == null ? null : server.Name;
             }
         }
 
@@ -1549,6 +1549,7 @@ namespace DMCStack.Common
                     if (InternalObject != null)
                     {
                         Marshal.ReleaseComObject(InternalObject);
+                        internalObject = null;
                     }
 
                     if (internalObject != null)
@@ -1582,7 +1583,7 @@ namespace DMCStack.Common
         {
             this.Title = lib.Title;
             this.Duration = lib.Duration;
-            this.size = lib.size;
+            this.Size = lib.size;
             this.Resolution = lib.Resolution;
             this.ArtUri = lib.ArtUri;
             this.Date = lib.Date;

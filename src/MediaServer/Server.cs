@@ -252,6 +252,8 @@ namespace DMCStack.MediaServer
                         if (ContainerValidator.FromServer(InternalDevice).IsValid(obj.Id))
                             items.Add(new LibraryContainer(this, obj));
                     }
+
+                    Marshal.ReleaseComObject((System.Object)objlist);
                 }
 
                 items.Sort(SortContainerByName);
@@ -418,6 +420,8 @@ namespace DMCStack.MediaServer
                         if (ContainerValidator.FromServer(InternalDevice).IsValid(obj.Id))
                             items.Add(new LibraryContainer(this, obj));
                     }
+
+                    Marshal.ReleaseComObject((System.Object)objlist);
                 }
 
                 items.Sort(SortContainerByName);

@@ -20,8 +20,8 @@ namespace DMCStack.MediaServer
         FileLogger Logger = FileLogger.Instance;
 
         /// <summary>
-        /// Locked on itself by the discovery callbacks and by Present, CheckAccess and
-        /// GetActiveByUDN.
+        /// Locked on itself by the discovery callbacks and by Present, CheckAccess, GetActiveByUDN
+        /// and FindByUDN.
         /// </summary>
         private Dictionary<String, Server> ServerMap = new Dictionary<String, Server>();
 
@@ -74,34 +74,39 @@ namespace DMCStack.MediaServer
                     Description = inDevice.Description,
                     IPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)device),
                 };
-                ServerMap[inDevice.UniqueDeviceName] = server;
+                lock (ServerMap)
+                    ServerMap[inDevice.UniqueDeviceName] = server;
 
                 return server;
             }
 
-            foreach (KeyValuePair<String, UPnPDevice> _device in UPNPDeviceList)
+            // The discovery callbacks change the shared list under the same lock.
+            lock (ServerMap)
             {
-                try
+                foreach (KeyValuePair<String, UPnPDevice> _device in UPNPDeviceList)
                 {
-                    if (_device.Key.Equals(udn))
-                    { 
-                        Server server = new Server()
-                        {
-                            ServerManager = this,
-                            InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)_device.Value,
-                            UniqueDeviceName = ((IUPnPDevice)_device.Value).UniqueDeviceName,
-                            Name = Helper.FormatFriendlyName(((IUPnPDevice)_device.Value).FriendlyName),
-                            ModelName = ((IUPnPDevice)_device.Value).ModelName,
-                            Description = ((IUPnPDevice)_device.Value).Description,
-                            IPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)_device.Value),
-                        };
-                        ServerMap[((IUPnPDevice)_device.Value).UniqueDeviceName] = server;
+                    try
+                    {
+                        if (_device.Key.Equals(udn))
+                        { 
+                            Server server = new Server()
+                            {
+                                ServerManager = this,
+                                InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)_device.Value,
+                                UniqueDeviceName = ((IUPnPDevice)_device.Value).UniqueDeviceName,
+                                Name = Helper.FormatFriendlyName(((IUPnPDevice)_device.Value).FriendlyName),
+                                ModelName = ((IUPnPDevice)_device.Value).ModelName,
+                                Description = ((IUPnPDevice)_device.Value).Description,
+                                IPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)_device.Value),
+                            };
+                            ServerMap[((IUPnPDevice)_device.Value).UniqueDeviceName] = server;
 
-                        return server;
+                            return server;
+                        }
                     }
+                    catch
+                    { }
                 }
-                catch
-                { }
             }
 
             return null;

@@ -337,8 +337,8 @@ using DMCStack.Utils;
 							System.Threading.Thread.Sleep(1000);
 							ipAddress = ProcGetIpAddr();
 						}
-						// An empty address splits into one empty part, which is not "0", so it is
-						// accepted and cached.
+						// An empty address splits into one empty part, which is not "0"; it is
+						// returned but not cached, so a later read asks again.
 						string[] ipType = ipAddress.Split(':');
 						if ((ipType[ipType.Length - 1].ToString() == "0")
 						|| (ipType[ipType.Length - 1] == null))
@@ -346,7 +346,7 @@ using DMCStack.Utils;
 							System.Threading.Thread.Sleep(1000);
 							ipAddress = ProcGetIpAddr();
 						}
-						else
+						else if (ipAddress != "")
 						{
 							loadedMyIpAddress = true;
 						}

@@ -49,9 +49,9 @@ namespace DMCStack.MediaServerAggregation
 			{
 				this.excludingClassString = value;
 				// Each class string is matched by substring against the UPnP class, so
-				// "object.container" would match every container. An empty segment, for example
-				// from a trailing ';', matches every class.
-				this.excludingClasses = this.excludingClassString.Split(new char[] { ';' });
+				// "object.container" would match every container. Empty segments, for example
+				// from a trailing ';', are dropped.
+				this.excludingClasses = this.excludingClassString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 			}
 		}
 
@@ -240,14 +240,21 @@ namespace DMCStack.MediaServerAggregation
 
 				if (this.singleThreadMode)
 				{
-					// A server already waiting in the queue has its thread aborted and completion
-					// is reported for it. The queue entry itself stays in place.
+					// A server already waiting in the queue has its thread aborted, completion is
+					// reported for it and its entry leaves the queue.
 					lock (this.threadQueue)
 					{
-                        if (this.threadQueue.FirstOrDefault(ts => ts.MyServer.UniqueDeviceName.Equals(server.UniqueDeviceName)) != null)
+                        ThreadInfo queued = this.threadQueue.FirstOrDefault(ts => ts.MyServer.UniqueDeviceName.Equals(server.UniqueDeviceName));
+                        if (queued != null)
                         {
                             DMCStack.Utils.FileLogger.Instance.Log(LogLevel.OFF, "if (this.threadQueue.FirstOrDefault(ts => ts.MyServer.UniqueDeviceName.Equals(server.UniqueDeviceName)) != null)");
-                            this.threadQueue.FirstOrDefault(ts => ts.MyServer.UniqueDeviceName.Equals(server.UniqueDeviceName)).MyThread.Abort();
+                            queued.MyThread.Abort();
+                            for (int n = this.threadQueue.Count; n > 0; n--)
+                            {
+                                ThreadInfo next = this.threadQueue.Dequeue();
+                                if (next != queued)
+                                    this.threadQueue.Enqueue(next);
+                            }
                             this.AggregationCompleted(server);
                         }
 					}
@@ -294,17 +301,18 @@ namespace DMCStack.MediaServerAggregation
 					}
 					// In single-thread mode, at most one remote server is browsed at a time.
 					// Further requests wait in threadQueue until ThreadProc_ThreadCompleted starts
-					// them.
-					if (this.singleThreadMode && this.threadList.Count > 0)
+					// them. threadList stays locked from the check to the enqueue, as in
+					// ThreadProc_ThreadCompleted, so a finishing thread cannot miss the new entry.
+					lock (this.threadList)
 					{
-						lock (this.threadQueue)
+						if (this.singleThreadMode && this.threadList.Count > 0)
 						{
-							this.threadQueue.Enqueue(threadInfo);
+							lock (this.threadQueue)
+							{
+								this.threadQueue.Enqueue(threadInfo);
+							}
 						}
-					}
-					else
-					{
-						lock (this.threadList)
+						else
 						{
 							this.threadList.Add(threadInfo);
 							this.StartThread(threadInfo);
@@ -567,7 +575,7 @@ namespace DMCStack.MediaServerAggregation
 					// when a server returns short pages. For example, with total 450 and 200
 					// requested but 150 returned, the next start index is 150.
 					startIdx += returned;
-				} while (startIdx < total); // Check for insure
+				} while (returned > 0 && startIdx < total); // Check for insure
 				return isInFolder;
 			}
 			catch(Exception exception)
@@ -800,7 +808,7 @@ namespace DMCStack.MediaServerAggregation
 					}
 
 					System.Windows.Forms.Application.DoEvents();
-				} while (startIdx < total); // Check for insure
+				} while (returned > 0 && startIdx < total); // Check for insure
 				return isInFolder;
 			}
 			catch
@@ -973,12 +981,11 @@ namespace DMCStack.MediaServerAggregation
 				{
 					this.logger.Log(DMCStack.Utils.LogLevel.DEBUG, "{0}:SaveToCacheFile:Binary:{1} ... started", Environment.TickCount, fileName);
 					XmlSerializer bf = new XmlSerializer(typeof(List<LibraryContainer>));
-					FileStream fs = new FileStream(Path.Combine(CacheFolder, fileName), FileMode.Create);
+					using (FileStream fs = new FileStream(Path.Combine(CacheFolder, fileName), FileMode.Create))
 					lock (bf)
 					{
 						bf.Serialize(fs, lc.Items);
 					}
-					fs.Close();
 				}
 				catch (Exception exception)
 				{
@@ -995,12 +1002,11 @@ namespace DMCStack.MediaServerAggregation
 					settings.Indent = true;
 					settings.ConformanceLevel = ConformanceLevel.Auto;
 					settings.Encoding = new UTF8Encoding();
-					XmlWriter writer = XmlWriter.Create(Path.Combine(CacheFolder, fileName), settings);
+					using (XmlWriter writer = XmlWriter.Create(Path.Combine(CacheFolder, fileName), settings))
 					lock (writer)
 					{
 						xs.Serialize(writer, lc);
 					}
-					writer.Close();
 				}
 				catch (Exception exception)
 				{
@@ -1209,12 +1215,13 @@ namespace DMCStack.MediaServerAggregation
                 }
 
                 // The completion event drives the hand-off to the next queued server. Skipping it
-                // on a normal exit would leave the queue stalled.
+                // on any exit, an exception included, would leave the queue stalled.
                 set.RaiseCompletedEvent();
             }
             catch (Exception ex)
             {
                 FileLogger.Instance.Log(LogLevel.CRITICAL, "DEV LOG DMC: " + ex);
+                ((ThreadInfo)param).RaiseCompletedEvent();
             }
 		}
 
@@ -1253,6 +1260,7 @@ namespace DMCStack.MediaServerAggregation
 			ThreadInfo threadInfo;
 			if (this.singleThreadMode)
 			{
+				lock (this.threadList)
 				lock (this.threadQueue)
 				{
 					// Dequeues until it finds a valid server or the queue is empty. A queue of
@@ -1274,8 +1282,8 @@ namespace DMCStack.MediaServerAggregation
 
 					if (threadInfo != null)
 					{
-						// threadList is locked in the section above, but here only threadQueue is
-						// held while the next entry is added and started.
+						// Both threadList and threadQueue are held while the next entry is added
+						// and started.
 						this.threadList.Add(threadInfo);
 						this.StartThread(threadInfo);
 					}

@@ -269,9 +269,11 @@ namespace DMCStack.MediaServerAggregation
 
         private void RemoveItemFromLibrary(LibraryContainer item)
         {
+            bool removed;
             lock (Items)
             {
-                if (Items.Remove(item))
+                removed = Items.Remove(item);
+                if (removed)
                 {
                     // Decrements even when the removed item was after the last hit, so the
                     // remembered position can drift; FindItem still works because it scans the
@@ -281,7 +283,7 @@ namespace DMCStack.MediaServerAggregation
                         lastFindItemIndex = -1;
                 }
             }
-            if(ItemRemoved != null)
+            if(removed && ItemRemoved != null)
                 ItemRemoved(this, new LibraryAggregationEventArgs(null, item));
         }
 

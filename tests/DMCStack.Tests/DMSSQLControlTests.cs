@@ -64,6 +64,12 @@ namespace DMCStack.Tests
             Assert.Equal("http://192.0.2.10:8200", control.ServerIpAddress);
             AppInfo("INSERT INTO tbl_app_info VALUES ('u', '192.0.2.10', 9000);");
             Assert.Equal("http://192.0.2.10:8200", control.ServerIpAddress);
+
+            AppInfo(string.Empty);
+            control = NewControl();
+            Assert.Equal(string.Empty, control.ServerIpAddress);
+            AppInfo("INSERT INTO tbl_app_info VALUES ('u', '192.0.2.10', 8200);");
+            Assert.Equal("http://192.0.2.10:8200", control.ServerIpAddress);
         }
 
         [Fact]
