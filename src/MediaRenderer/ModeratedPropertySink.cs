@@ -40,12 +40,11 @@ namespace DMCStack.MediaRenderer
 
 		bool fFirstValueChange = true;
 		/// <summary>
-		/// A value equal to the last one set is ignored. A null val is only accepted while the
-		/// current value is also null.
+		/// A value equal to the last one set is ignored, and so is a null val.
 		/// </summary>
 		public void SetValue(T val)
 		{
-			if (val == null && this._value == null)
+			if (val == null)
 				return;
 			if (val.Equals(_newValue))
 				return;

@@ -302,6 +302,9 @@ namespace DMCStack.MediaRenderer
                 {
                     if (wait.AsyncWaitHandle.WaitOne(2000) && wait.IsCompleted)
                     {
+                        // A refused connection also completes; EndConnect then throws and the
+                        // catch below treats the renderer as unreachable.
+                        tcp.EndConnect(wait);
                         tcp.Close();
                         return;
                     }
@@ -481,9 +484,9 @@ namespace DMCStack.MediaRenderer
                 }
                 catch
                 {
-                    // Null is never returned; failures and the uninitialised case both report
-                    // false.
-                    return false;
+                    // A failed call reports null, as the state is unknown; the uninitialised case
+                    // reports false.
+                    return null;
                 }
             }
             return false;
@@ -787,13 +790,13 @@ namespace DMCStack.MediaRenderer
                     connectionManager.PrepareForConnection(lastProtocol, string.Empty, 0, "Input", ref connID, ref transportInstanceId, ref rendererInstanceId);
                 transport.Stop((uint)transportInstanceId);
 
-				// Only the rendering-control subscription is dropped here. connID returns to -1 so
-				// the next ReattachEvents prepares a new connection, while transportInstanceId is
-				// kept.
+				// Both subscriptions are dropped here. connID returns to -1 so the next
+				// ReattachEvents prepares a new connection, while transportInstanceId is kept.
 				if (eventsAttached)//if not unAdvise the events it will be not deleted by the GC because the device COM object will be hold in the stack
                 {
                     connID = -1;
                     rendererClass.Unadvise(rendererInstanceId, this);
+                    transport.Unadvise(transportInstanceId, this);
                     eventsAttached = false;
                 }
                 return true;
@@ -835,6 +838,7 @@ namespace DMCStack.MediaRenderer
                 {
                     connID = -1;
                     rendererClass.Unadvise(rendererInstanceId, this);
+                    transport.Unadvise(transportInstanceId, this);
                     eventsAttached = false;
                 }
                 return true;
@@ -930,7 +934,8 @@ namespace DMCStack.MediaRenderer
                         ref WriteStatus);
 
                     /// It gets the duration of the track 
-                    if (TimeSpan.Parse(MediaDuration).TotalSeconds == 0)
+                    TimeSpan mediaDuration;
+                    if (!TimeSpan.TryParse(MediaDuration, out mediaDuration) || mediaDuration.TotalSeconds == 0)
                         if (GetCurrentTrackPosition(item).Duration.TotalSeconds == 0)
                             return false;
 
@@ -1219,7 +1224,7 @@ namespace DMCStack.MediaRenderer
                 }
                 else if (message.Equals("TransportStatus", StringComparison.OrdinalIgnoreCase))
                 {
-                    Logger.Log(LogLevel.DEBUG, String.Format("StateChanged", transportState.Value));
+                    Logger.Log(LogLevel.DEBUG, String.Format("StateChanged {0}", transportState.Value));
                     renderer.Update("TransportStatus", value);
                 }
                 else if (message.Equals("CurrentTransportActions", StringComparison.OrdinalIgnoreCase))

@@ -61,17 +61,22 @@ namespace DMCStack.MediaRenderer
 				UPNPLib.IUPnPDevice device = uPnPDevice;
 				Renderer renderer = new Renderer
 				{
+					RendererManager = this,
 					InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)uPnPDevice,
 					UniqueDeviceName = device.UniqueDeviceName,
 					Name = Helper.FormatFriendlyName(device.FriendlyName),
 					Description = device.Description,
 					IPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)uPnPDevice)
 				};
-				// The indexer overwrites any existing entry for the same name rather than throwing
-				// as Add would.
-				RendererMap[device.UniqueDeviceName] = renderer;
-				// Reads the volume range after the renderer is in the map, so a failure here still
-				// leaves it registered.
+				// A renderer already in the map, such as one that discovery set up with its Control,
+				// keeps its entry; the new one is only added when the name is absent.
+				lock (RendererMap)
+				{
+					if (!RendererMap.ContainsKey(device.UniqueDeviceName))
+						RendererMap[device.UniqueDeviceName] = renderer;
+				}
+				// Reads the volume range after the map is updated, so a failure here still leaves
+				// it registered.
 				renderer.GetMaxVolume();
 				return renderer;
 			}
@@ -118,9 +123,10 @@ namespace DMCStack.MediaRenderer
 
 		public List<Renderer> GetRenderers()
 		{
-			// Reads the map without the lock, so a discovery that completes at the same moment can
-			// make this throw.
-			return RendererMap.Values.ToList();
+			// Copied under the lock, so a discovery that completes at the same moment cannot
+			// change the map while it is read.
+			lock (RendererMap)
+				return RendererMap.Values.ToList();
 		}
 		
 		#region Renderer Added, Removed, Complete
@@ -313,19 +319,22 @@ namespace DMCStack.MediaRenderer
 		{
 			if (MacAddressList == null)
 			{
-				MacAddressList = new List<string>();
-				MacAddressList.Clear ();
+				// Filled before it is shared, so a worker that reads it meanwhile never sees a
+				// list that is still changing.
+				List<string> macAddressList = new List<string>();
 				ObjectQuery query = new ObjectQuery ("SELECT * FROM Win32_NetworkAdapter");
-				ManagementObjectSearcher searcher = new ManagementObjectSearcher (query);
-				foreach (ManagementObject mo in searcher.Get ())
+				using (ManagementObjectSearcher searcher = new ManagementObjectSearcher (query))
+				using (ManagementObjectCollection adapters = searcher.Get ())
+				foreach (ManagementObject mo in adapters)
 				{
 					// Adapters with no hardware address, such as some virtual ones, return a null
 					// MAC and are skipped.
 					if (mo ["MACAddress"] != null)
 					{
-						MacAddressList.Add (mo ["MACAddress"].ToString ().Replace (':', '-'));
+						macAddressList.Add (mo ["MACAddress"].ToString ().Replace (':', '-'));
 					}
 				}
+				MacAddressList = macAddressList;
 			}
 			return MacAddressList;
 		}

@@ -29,7 +29,7 @@ namespace DMCStack.MediaRenderer
 			}
 		}
 		
-		public void SaveToCacheFile(string fileName, List<LibraryContainer> lc)
+		public bool SaveToCacheFile(string fileName, List<LibraryContainer> lc)
 		{
 			LibraryCollection lcc = new LibraryCollection();
 			foreach (LibraryContainer l in lc)
@@ -37,10 +37,13 @@ namespace DMCStack.MediaRenderer
 				lcc.AddItem(l);
 			}
 			
-			this.SaveToCacheFile(fileName, lcc);
+			return this.SaveToCacheFile(fileName, lcc);
 		}
 		
-		public void SaveToCacheFile(string fileName, LibraryCollection lc)
+		/// <summary>
+		/// Returns false when the playlist could not be written.
+		/// </summary>
+		public bool SaveToCacheFile(string fileName, LibraryCollection lc)
 		{
 			try
 			{
@@ -56,15 +59,15 @@ namespace DMCStack.MediaRenderer
 				settings.ConformanceLevel = ConformanceLevel.Auto;
 				settings.Encoding = new UTF8Encoding(); 
 				
-				XmlWriter writer = XmlWriter.Create(Path.Combine(PlayListPath, fileName), settings);
-				
+				using (XmlWriter writer = XmlWriter.Create(Path.Combine(PlayListPath, fileName), settings))
 				lock (writer)
 					xmlSerializer.Serialize(writer, lc);
 
-				writer.Close();
+				return true;
 			}
 			catch
 			{
+				return false;
 			}
 		}
 		

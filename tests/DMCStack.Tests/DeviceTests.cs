@@ -16,10 +16,13 @@ namespace DMCStack.Tests
         public void RendererManagerFindsTheRendererByUDN()
         {
             RendererManager manager = new RendererManager();
-            // Each lookup reads the volume range from the description again.
-            manager.FindByUDN(RendererUDN);
+            // Each lookup reads the volume range from the description again; the map keeps the
+            // renderer it already holds.
+            Renderer first = manager.FindByUDN(RendererUDN);
             manager.FindByUDN(RendererUDN);
             Renderer renderer = manager.FindByUDN(RendererUDN);
+            Assert.Same(first, manager.GetActiveByUDN(RendererUDN));
+            Assert.True(renderer.IsValidCheckAccess());
 
             Assert.Equal("Stand-in Renderer", renderer.Name);
             Assert.Equal("Stand-in media renderer", renderer.Description);
