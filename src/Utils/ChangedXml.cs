@@ -161,9 +161,9 @@ namespace DMCStack.Utils
                             res.Duration = GetEmementInnerText(resource, "Duration");
                             res.Resolution = GetEmementInnerText(resource, "Resolution");
 
-                            if (res.BitRate == null) res.BitRate = "0";
-                            if (res.Duration == null) res.Duration = "0";
-                            if (res.Resolution == null) res.Resolution = "0";
+                            if (string.IsNullOrEmpty(res.BitRate)) res.BitRate = "0";
+                            if (string.IsNullOrEmpty(res.Duration)) res.Duration = "0";
+                            if (string.IsNullOrEmpty(res.Resolution)) res.Resolution = "0";
 
                             lc.ResourceItems.Add(res);
                         }

@@ -79,7 +79,8 @@ namespace DMCStack.Utils
         private void ThreadFlushProc(object state)
         {
             FileInfo fi = new FileInfo(fileName);
-            while (run)
+            // After Stop the loop goes on until lines buffered meanwhile are written too.
+            while (run || localBuffer.Length > 0)
             {
                 // One Set can stand for many queued lines; each wake drains everything buffered so
                 // far.

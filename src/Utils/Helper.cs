@@ -36,12 +36,12 @@ namespace DMCStack.Utils
                         (!addr.Equals(IPAddress.Parse("169.254.2.2"))))
                     { _publicAddress = addr; break;}
                 }
-                // Falls back to loopback only when the chosen address equals IPAddress.None; if
-                // nothing matched the result stays null.
+                // Falls back to loopback when the chosen address equals IPAddress.None; if nothing
+                // matched, loopback is returned and the next call looks again.
                 if (_publicAddress == IPAddress.None)
                     _publicAddress = IPAddress.Loopback;
             }
-            return _publicAddress;
+            return _publicAddress ?? IPAddress.Loopback;
         }
 
         /// <summary>
@@ -133,8 +133,7 @@ namespace DMCStack.Utils
         }
 
         /// <summary>
-        /// Only the first child that has children of its own is searched; once that branch is
-        /// entered its siblings are never checked.
+        /// Searches depth first; a branch without a match goes on to the next sibling.
         /// </summary>
         public static DependencyObject FindChild(DependencyObject element, Type type)
         {
@@ -145,7 +144,11 @@ namespace DMCStack.Utils
                 if (child.GetType() == type)
                     return child;
                 else if (VisualTreeHelper.GetChildrenCount(child) > 0)
-                    return FindChild(child, type);
+                {
+                    DependencyObject found = FindChild(child, type);
+                    if (found != null)
+                        return found;
+                }
             }
             return null;
         }
@@ -220,11 +223,10 @@ namespace DMCStack.Utils
         {
             try 
             {
-                TcpClient tcp = new TcpClient();
-
                 // The device object must also implement IUPnPDeviceDocumentAccess, or the cast
                 // throws and the method returns false.
                 UPNPLib.IUPnPDeviceDocumentAccess access = (UPNPLib.IUPnPDeviceDocumentAccess)device;
+                TcpClient tcp = new TcpClient();
                 Uri deviceAccess = new Uri(access.GetDocumentURL());
 
                 IAsyncResult result = tcp.BeginConnect(deviceAccess.Host, deviceAccess.Port, null, null);
@@ -239,6 +241,7 @@ namespace DMCStack.Utils
                     }
 
                     tcp.EndConnect(result);
+                    tcp.Close();
                     return true;
                 }
                 catch (System.Runtime.InteropServices.InvalidComObjectException ex)
@@ -444,7 +447,7 @@ namespace DMCStack.Utils
                 if (lay >= layer)
                     break;
 
-                result += pathStr[pazele];
+                result = lay == 0 ? pathStr[pazele] : pathStr[pazele] + "\\" + result;
                 pazele--;
                 lay++;
             }

@@ -315,18 +315,19 @@ namespace DMCStack.Utils
                 string keyname = ".DEFAULT\\\\Software\\\\GALRALIO\\\\SELSALIO Smart Share\\\\Parameters";
                 string setupPath = "";
                 RegistryKey baseKey;
+                RegistryKey hive;
 
                 // The registry view is chosen from the OS bitness and not the process bitness, so
                 // a 32-bit process on a 64-bit system still reads the 64-bit view.
                 if (Environment.Is64BitOperatingSystem)
                 {
-                    baseKey = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry64);
-                    baseKey = baseKey.OpenSubKey(keyname, false);
+                    hive = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry64);
+                    baseKey = hive.OpenSubKey(keyname, false);
                 }
                 else //32 bit code
                 {
-                    baseKey = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry32);
-                    baseKey = baseKey.OpenSubKey(keyname, false);
+                    hive = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry32);
+                    baseKey = hive.OpenSubKey(keyname, false);
                 }
                 // A missing subkey makes baseKey null and a missing value makes GetValue return
                 // null. Either case throws here, the exception is swallowed, and setupPath stays
@@ -339,6 +340,9 @@ namespace DMCStack.Utils
                 { 
                                 
                 }
+                if (baseKey != null)
+                    baseKey.Close();
+                hive.Close();
                 FileLogger.Instance.Log(DMCStack.Utils.LogLevel.INFO, "SmartShareSetupPath : " + setupPath);
                 return setupPath;
             }
@@ -590,9 +594,9 @@ namespace DMCStack.Utils
 
         /// <summary>
         /// Rewrites the whole settings file from memory. Any exception, such as a null string
-        /// property, is swallowed, so callers get no signal that the save failed.
+        /// property, is swallowed and the method returns false.
         /// </summary>
-        public void SaveSettings()
+        public bool SaveSettings()
         {
             XmlTextWriter writer = null;
             try
@@ -645,11 +649,11 @@ namespace DMCStack.Utils
 
                 writer.WriteEndElement();
 
-                
+                return true;
             }
             catch
             { 
-
+                return false;
             }  
             finally
             {
@@ -660,8 +664,8 @@ namespace DMCStack.Utils
 
         /// <summary>
         /// The three arrays are parallel: entry i of DMSNameLists and IPAddressList belongs to
-        /// DMSLists[i]. Shorter name or address arrays throw inside the loop, and the error is
-        /// swallowed. The method returns true in every case.
+        /// DMSLists[i]. Shorter name or address arrays throw inside the loop; any error makes the
+        /// method return false.
         /// </summary>
         public bool saveDMSLIST(string[] DMSLists, string[] DMSNameLists, string[] IPAddressList)
         {
@@ -697,7 +701,7 @@ namespace DMCStack.Utils
             }
             catch
             {
-
+                return false;
             }
             finally
             {

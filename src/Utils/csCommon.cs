@@ -15,9 +15,9 @@ namespace DMCStack.Utils
 
         // Microsoft Windows API
         [DllImport("user32")]
-        public extern static int GetSystemMetrics(long nIndex);
-        public const Int64 SM_TABLETPC = 86;
-        public const Int64 SM_MEDIACENTER = 87;
+        public extern static int GetSystemMetrics(int nIndex);
+        public const int SM_TABLETPC = 86;
+        public const int SM_MEDIACENTER = 87;
 
         public const short LCID_ENGLISH_UK = 2057;
         public const short LCID_ENGLICH_CANADA = 4105;
@@ -357,12 +357,15 @@ namespace DMCStack.Utils
             // the same 128 is passed as the size so the two must change together.
             strBuffer = Strings.Space(128);
             int iRet;
-            iRet = GetSystemWow64Directory(strBuffer, 128);
-            // The return value is the number of characters written, so the substring keeps only
-            // the path and drops the space padding. On a 32-bit system the call returns 0, which
+            // A char array is written back by the native call, whereas a string is passed as a
+            // copy.
+            char[] buffer = strBuffer.ToCharArray();
+            iRet = GetSystemWow64Directory(buffer, 128);
+            // The return value is the number of characters written, so only the path is kept and
+            // the space padding dropped. On a 32-bit system the call returns 0, which
             // yields an empty string; g_Get_OSMainVersion treats that empty result as "not
             // 64-bit".
-            Win_SysWOWdir = strBuffer.Substring(0, iRet);
+            Win_SysWOWdir = new string(buffer, 0, iRet);
 
             return Win_SysWOWdir;
 

@@ -29,6 +29,7 @@ namespace DMCStack.Tests
             Assert.Equal("3 MB", Helper.GetFileSizeString(3 * 1048576.0));
             Assert.Equal("1.5 GB", Helper.GetFileSizeString(1.5 * 1073741824.0));
             Assert.Equal("Music-Video", Helper.ReplaceInvalidFileNameChars("Music/Video", "-"));
+            Assert.Equal("Album\\song.mp3", Helper.ExtractPathBranch("C:\\Music\\Album\\song.mp3", 2));
         }
 
         private static readonly XNamespace Didl = "urn:schemas-upnp-org:metadata-1-0/DIDL-Lite/";
