@@ -349,9 +349,7 @@ namespace DMCStack.Utils
 
         public static string Win_SysWOWdir()
         {
-            string Win_SysWOWdir;
             string strBuffer;
-            Win_SysWOWdir = "";
 
             // The buffer is pre-filled with 128 spaces so the native call has room to write into;
             // the same 128 is passed as the size so the two must change together.
@@ -365,9 +363,7 @@ namespace DMCStack.Utils
             // the space padding dropped. On a 32-bit system the call returns 0, which
             // yields an empty string; g_Get_OSMainVersion treats that empty result as "not
             // 64-bit".
-            Win_SysWOWdir = new string(buffer, 0, iRet);
-
-            return Win_SysWOWdir;
+            return new string(buffer, 0, iRet);
 
         }
 
@@ -383,7 +379,7 @@ namespace DMCStack.Utils
                 ServicePack = Microsoft.VisualBasic.Strings.Split(os.ServicePack, " ");
                 return ServicePack[2];
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                 // Callers compare against "" and "0" and then append "-SP0", so an empty result
                 // here becomes service pack zero in the version code.
@@ -491,10 +487,10 @@ namespace DMCStack.Utils
 
                         // The SKU number is read from WMI once and cached in ossku; the numeric
                         // cases below follow the comments beside them.
-                        var WinODn = get_OSSKU();
+                        var osSku = get_OSSKU();
                         // An SKU that matches no case leaves WV as just "VS" with no edition part,
                         // so the result becomes "VS-SP1" and not "VS-xxx-SP1".
-                        switch (WinODn)
+                        switch (osSku)
                         {
                             case 0x6:  // Business
                             case 0x10:  // Business
@@ -540,8 +536,8 @@ namespace DMCStack.Utils
 
                         // The 64-bit branch mirrors the 32-bit one and differs only by the "64"
                         // suffix on each edition code; a new edition must be added to both.
-                        var WinODn = get_OSSKU();
-                        switch (WinODn)
+                        var osSku = get_OSSKU();
+                        switch (osSku)
                         {
                             case 0x6:  // Business
                             case 0x10:  // Business
@@ -582,8 +578,8 @@ namespace DMCStack.Utils
                     {
                         WV = "W7";
 
-                        var WinODn = get_OSSKU();
-                        switch (WinODn)
+                        var osSku = get_OSSKU();
+                        switch (osSku)
                         {
                             case 0x5:
                             // Home Basic
@@ -616,27 +612,26 @@ namespace DMCStack.Utils
                             // "enter", and a caption that matches none leaves WV without an
                             // edition part.
                             default:
-                                ManagementObjectSearcher mo1 = new ManagementObjectSearcher("select * from win32_operatingsystem");
-                                string WinODn2 = "";
+                                ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from win32_operatingsystem");
+                                string caption = "";
                                 // If WMI returns several rows, only the last caption is kept; with
                                 // no rows it stays empty and no edition is added.
-                                foreach (ManagementObject mo2 in mo1.Get())
+                                foreach (ManagementObject row in searcher.Get())
                                 {
-                                    WinODn2 = mo2["caption"].ToString();
+                                    caption = row["caption"].ToString();
                                 }
 
-                                string TmpsOS = WinODn2;
-                                if (TmpsOS.ToLowerInvariant().Contains("business"))
+                                if (caption.ToLowerInvariant().Contains("business"))
                                     WV = WV + "-BUS";
-                                else if (TmpsOS.ToLowerInvariant().Contains("enter"))
+                                else if (caption.ToLowerInvariant().Contains("enter"))
                                     WV = WV + "-ENT";
-                                else if (TmpsOS.ToLowerInvariant().Contains("home premium"))
+                                else if (caption.ToLowerInvariant().Contains("home premium"))
                                     WV = WV + "-HOMP";
-                                else if (TmpsOS.ToLowerInvariant().Contains("ultimate"))
+                                else if (caption.ToLowerInvariant().Contains("ultimate"))
                                     WV = WV + "-ULT";
-                                else if (TmpsOS.ToLowerInvariant().Contains("home basic"))
+                                else if (caption.ToLowerInvariant().Contains("home basic"))
                                     WV = WV + "-HOMB";
-                                else if (TmpsOS.ToLowerInvariant().Contains("starter"))
+                                else if (caption.ToLowerInvariant().Contains("starter"))
                                     WV = WV + "-STA";
                                 break;
                         }
@@ -659,8 +654,8 @@ namespace DMCStack.Utils
                     {
                         WV = "W7";
 
-                        var WinODn = get_OSSKU();
-                        switch (WinODn)
+                        var osSku = get_OSSKU();
+                        switch (osSku)
                         {
                             case 0x5:
                             // Home Basic
@@ -691,25 +686,24 @@ namespace DMCStack.Utils
                             // This fallback is a copy of the 32-bit one with "64" codes; the two
                             // must be kept in step.
                             default:
-                                ManagementObjectSearcher mo1 = new ManagementObjectSearcher("select * from win32_operatingsystem");
-                                string WinODn2 = "";
-                                foreach (ManagementObject mo2 in mo1.Get())
+                                ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from win32_operatingsystem");
+                                string caption = "";
+                                foreach (ManagementObject row in searcher.Get())
                                 {
-                                    WinODn2 = mo2["caption"].ToString();
+                                    caption = row["caption"].ToString();
                                 }
 
-                                string TmpsOS = WinODn2;
-                                if (TmpsOS.ToLowerInvariant().Contains("business"))
+                                if (caption.ToLowerInvariant().Contains("business"))
                                     WV = WV + "-BUS64";
-                                else if (TmpsOS.ToLowerInvariant().Contains("enter"))
+                                else if (caption.ToLowerInvariant().Contains("enter"))
                                     WV = WV + "-ENT64";
-                                else if (TmpsOS.ToLowerInvariant().Contains("home premium"))
+                                else if (caption.ToLowerInvariant().Contains("home premium"))
                                     WV = WV + "-HOMP64";
-                                else if (TmpsOS.ToLowerInvariant().Contains("ultimate"))
+                                else if (caption.ToLowerInvariant().Contains("ultimate"))
                                     WV = WV + "-ULT64";
-                                else if (TmpsOS.ToLowerInvariant().Contains("home basic"))
+                                else if (caption.ToLowerInvariant().Contains("home basic"))
                                     WV = WV + "-HOMB64";
-                                else if (TmpsOS.ToLowerInvariant().Contains("starter"))
+                                else if (caption.ToLowerInvariant().Contains("starter"))
                                     WV = WV + "-STA64";
                                 break;
                         }
@@ -750,27 +744,22 @@ namespace DMCStack.Utils
         /// </summary>
         public static int get_OSSKU()
         {
-            int get_OSSKU;
-
             if (ossku != -1)
             {
                 return ossku;
             }
 
-            ManagementObjectSearcher mo1 = new ManagementObjectSearcher("select * from win32_operatingsystem");
-            int WinODn1 = 0;
-            string WinODn2 = "";
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from win32_operatingsystem");
+            string sku = "";
 
-            // Only the last row's value survives. If there are no rows, WinODn2 stays empty and
+            // Only the last row's value survives. If there are no rows, sku stays empty and
             // int.Parse throws, which is not caught here.
-            foreach (ManagementObject mo2 in mo1.Get())
+            foreach (ManagementObject row in searcher.Get())
             {
-                WinODn2 = mo2["operatingsystemsku"].ToString();
+                sku = row["operatingsystemsku"].ToString();
             }
-            WinODn1 = int.Parse(WinODn2);
-            ossku = WinODn1;
-            get_OSSKU = WinODn1;
-            return get_OSSKU;
+            ossku = int.Parse(sku);
+            return ossku;
         }
 
         /// <summary>
@@ -864,7 +853,7 @@ namespace DMCStack.Utils
                         break;
                 }
             }
-            catch (System.Exception ex1)
+            catch (System.Exception)
             {
                 strPlatform = "";
             }
@@ -876,57 +865,47 @@ namespace DMCStack.Utils
         /// </summary>
         public static int g_Get_UserDefLCID()
         {
-            int g_Get_UserDefLCID;
-
             var sysLang = InputLanguage.DefaultInputLanguage;
-            g_Get_UserDefLCID = sysLang.Culture.LCID;
-            return g_Get_UserDefLCID;
+            return sysLang.Culture.LCID;
         }
 
         public static string g_Get_WindowsDir()
         {
-            string g_Get_WindowsDir;
-            ManagementObjectSearcher mo1 = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+            string windowsDir;
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
 
-            g_Get_WindowsDir = "";
-            foreach (ManagementObject mo2 in mo1.Get())
+            windowsDir = "";
+            foreach (ManagementObject row in searcher.Get())
             {
-                g_Get_WindowsDir = Strings.Trim(mo2["windowsdirectory"].ToString());
+                windowsDir = Strings.Trim(row["windowsdirectory"].ToString());
             }
-            return g_Get_WindowsDir;
+            return windowsDir;
         }
 
         public static string g_Get_ProgramDir()
         {
-            string g_Get_ProgramDir;
-
-            g_Get_ProgramDir = new Microsoft.VisualBasic.Devices.ServerComputer().FileSystem.SpecialDirectories.ProgramFiles;
-            return g_Get_ProgramDir;
+            return new Microsoft.VisualBasic.Devices.ServerComputer().FileSystem.SpecialDirectories.ProgramFiles;
         }
 
         public static string g_Get_SystemDir()
         {
-            string g_Get_SystemDir;
-
-            g_Get_SystemDir = System.Environment.SystemDirectory;            
-            return g_Get_SystemDir;
+            return System.Environment.SystemDirectory;
         }
 
         public static string Get_Language_Change()
         {
-            string Get_Language_Change;
-            // The UI culture LCID is compared as text against "1042". Any other culture gives
+            string language;
+            // The UI culture LCID is compared against LidKorean (1042). Any other culture gives
             // "english", and the result is always lowercase.
-            if (new Microsoft.VisualBasic.ApplicationServices.WindowsFormsApplicationBase().UICulture.LCID.ToString() == "1042")
+            if (new Microsoft.VisualBasic.ApplicationServices.WindowsFormsApplicationBase().UICulture.LCID == LidKorean)
             {
-                Get_Language_Change = "Korean";
+                language = "Korean";
             }
             else
             {
-                Get_Language_Change = "English";
+                language = "English";
             }
-            Get_Language_Change = Get_Language_Change.ToLowerInvariant();
-            return Get_Language_Change;
+            return language.ToLowerInvariant();
         }
 
         /// <summary>
@@ -942,10 +921,9 @@ namespace DMCStack.Utils
             oConn.Impersonation = System.Management.ImpersonationLevel.Impersonate;
             oConn.EnablePrivileges = true;
             ManagementScope mgmtScope = new ManagementScope(@"\\localhost\root\cimv2", oConn);
-            ManagementOperationObserver moo=new ManagementOperationObserver();
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
-            ManagementObjectSearcher win32DriveCol = new ManagementObjectSearcher(mgmtScope, query);
-            ManagementObjectCollection resultCollection = win32DriveCol.Get();
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(mgmtScope, query);
+            ManagementObjectCollection resultCollection = searcher.Get();
             foreach (ManagementObject queryObj in resultCollection)
             {
                 // An empty argument array is passed because Reboot takes no parameters; its
@@ -962,37 +940,32 @@ namespace DMCStack.Utils
         /// </summary>
         public static int MakeLangId(int lgidPrimary, int lgidSub)
         {
-            var MakeLangId = LLeftShift(lgidSub, 10) | lgidPrimary;
-            return MakeLangId;
+            return LLeftShift(lgidSub, 10) | lgidPrimary;
         }
 
         public static long PrimaryLangId(long lgid)
         {
             // The low 10 bits hold the primary language, so 2057 & 0x3FF = 9.
-            var PrimaryLangId = (long)(lgid & 0x3FF);
-            return PrimaryLangId;
+            return lgid & 0x3FF;
         }
 
         public static int SubLangId(int lgid)
         {
             // Shifting right by 10 leaves the sublanguage, so 2057 / 1024 = 2.
-            var SubLangId = LRightShift(lgid, 10);
-            return SubLangId;
+            return LRightShift(lgid, 10);
         }
 
         public static int SortIdFromLcid(int lcid)
         {
             // The mask keeps the low 20 bits, and shifting right by 16 leaves the 4-bit sort ID
             // from bits 16–19. A plain LCID such as 1033 gives 0.
-            var SortIdFromLcid = LRightShift((int)(lcid & NLS_VALID_LOCALE_MASK), 16);
-            return SortIdFromLcid;
+            return LRightShift(lcid & NLS_VALID_LOCALE_MASK, 16);
         }
 
         public static int LangIdFromLcid(int lcid)
         {
             // The mask of 65535 keeps the low 16 bits, which are the LANGID part of the LCID.
-            int LangIdFromLcid = (int)(lcid & LidUnknown);
-            return LangIdFromLcid;
+            return lcid & LidUnknown;
         }
 
         /// <summary>
@@ -1002,28 +975,24 @@ namespace DMCStack.Utils
         /// </summary>
         public static int LLeftShift(int lNum, int lShift)
         {
-            int LLeftShift = (int)((int)lNum * System.Math.Pow(2, lShift));
-            return LLeftShift;
+            return (int)(lNum * System.Math.Pow(2, lShift));
         }
 
         public static int LRightShift(int lNum, int lShift)
         {
             // Division truncates toward zero, so for negative inputs this differs from an
             // arithmetic >> shift.
-            var LRightShift = (int)((int)lNum / System.Math.Pow(2, lShift));
-            return LRightShift;
+            return (int)(lNum / System.Math.Pow(2, lShift));
         }
 
         public static long GetPLId()
         {
-            var GetPLId = PrimaryLangId(LangIdFromLcid(GetUserDefLCID()));
-            return GetPLId;
+            return PrimaryLangId(LangIdFromLcid(GetUserDefLCID()));
         }
 
         public static int GetLId()
         {
-            var GetLId = (int)LangIdFromLcid(GetUserDefLCID());
-            return GetLId;
+            return LangIdFromLcid(GetUserDefLCID());
         }
 
         /// <summary>
@@ -1032,7 +1001,6 @@ namespace DMCStack.Utils
         /// </summary>
         public static int CharSetOfLid(int lcid)
         {
-            int CharSetOfLid;
             int returnCharSet = 0;
             int Lid = LangIdFromLcid(lcid);
             //if the new languages are selected, hen use the windows language's character set 
@@ -1127,20 +1095,19 @@ namespace DMCStack.Utils
                 default:
                     break;
             }
-            CharSetOfLid = returnCharSet;
-            return CharSetOfLid;
+            return returnCharSet;
         }
 
         public static string getManufacturer()
         {
             string result;
-            ManagementObjectSearcher mo1 = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem");
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem");
 
             result = "";
 
             // Only the last row's value is kept. A null manufacturer property would make ToString
             // throw.
-            foreach (ManagementObject reg in mo1.Get())
+            foreach (ManagementObject reg in searcher.Get())
             {
                 result = reg["manufacturer"].ToString();
             }
@@ -1150,15 +1117,15 @@ namespace DMCStack.Utils
 
         public string getModel()
         {
-            string getModel;
-            var mo1 = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem");
-            getModel = "";
-            foreach (ManagementObject reg in mo1.Get())
+            string model;
+            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem");
+            model = "";
+            foreach (ManagementObject reg in searcher.Get())
             {
-                getModel = reg["model"].ToString();
+                model = reg["model"].ToString();
             }
 
-            return getModel;
+            return model;
         }
 
         /// <summary>
@@ -1190,8 +1157,6 @@ namespace DMCStack.Utils
                 case "Windows VS":
                 case "Windows VS64":
                     string winDir = g_Get_WindowsDir();
-                    string TmpFile;
-                    TmpFile = winDir + "\\lg_up.ini";
                     for (tmp = 0; tmp <= 99; tmp++)
                     {
                         tablet_check_value = tablet_check_value.ToUpperInvariant();
@@ -1230,26 +1195,26 @@ namespace DMCStack.Utils
         /// </summary>
         public string HWType()
         {
-            string HWType;
+            string hwType;
             var i = 0;
             tablet_system = check_systemtype();
             if (i == 1)
             {
                 if (tablet_system == true)
                 {
-                    HWType = "t";
+                    hwType = "t";
                 }
                 else
                 {
-                    HWType = "n";
+                    hwType = "n";
                 }
             }
             else
             {
-                HWType = "d";
+                hwType = "d";
             }
 
-            return HWType;
+            return hwType;
         }
 
         /// <summary>
@@ -1261,7 +1226,7 @@ namespace DMCStack.Utils
         public static bool ItemInArray(string item_str, string arr_str, int p_cnt)
         {
             string[] arr;
-            var ItemInArray = false;
+            var found = false;
             arr = Microsoft.VisualBasic.Strings.Split(arr_str, ",", 100, Microsoft.VisualBasic.CompareMethod.Text);
             for (int i = 0; i <= arr.Length - 1; i++)
             {
@@ -1269,7 +1234,7 @@ namespace DMCStack.Utils
                 {
                     if (Microsoft.VisualBasic.Strings.Left(item_str, p_cnt).ToUpperInvariant() == Microsoft.VisualBasic.Strings.Left(arr[i], p_cnt).ToUpperInvariant())
                     {
-                        ItemInArray = true;
+                        found = true;
                         break;
                     }
                 }
@@ -1277,13 +1242,13 @@ namespace DMCStack.Utils
                 {
                     if (item_str.ToUpperInvariant() == arr[i].ToUpperInvariant())
                     {
-                        ItemInArray = true;
+                        found = true;
                         break;
                     }
                 }
             }
 
-            return ItemInArray;
+            return found;
         }
 
         /// <summary>
@@ -1292,11 +1257,9 @@ namespace DMCStack.Utils
         /// </summary>
         public static string get_inifile(string sec_1, string sec_2, string fname)
         {
-            string get_inifile;
             var strResult = new System.Text.StringBuilder(128);
             GetPrivateProfileString(sec_1, sec_2, "", strResult, 128, fname);
-            get_inifile = strResult.ToString();
-            return get_inifile;
+            return strResult.ToString();
         }
 
         /// <summary>
@@ -1306,8 +1269,6 @@ namespace DMCStack.Utils
         /// </summary>
         public string g_Get_UserSelectedLanguage()
         {
-            string g_Get_UserSelectedLanguage;
-
             string strSysLang;
             string strSysUpperLang;
             strSysLang = "en-US";
@@ -1386,8 +1347,7 @@ namespace DMCStack.Utils
                     strSysLang = "en-US";
                     break;
             }
-            g_Get_UserSelectedLanguage = strSysLang;
-            return g_Get_UserSelectedLanguage;
+            return strSysLang;
         }
     }
 }
