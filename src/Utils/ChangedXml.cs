@@ -87,50 +87,50 @@ namespace DMCStack.Utils
 
                 foreach (XmlElement item in nodes)
                 {
-                    if (GetEmementInnerText(item, "nodetype") != "1")
+                    if (GetElementInnerText(item, "nodetype") != "1")
                     {
                         LibraryContainer lc = new LibraryContainer();
                         lc.Server = server;
-                        lc.UniqueDeviceName = GetEmementInnerText(item, "UniqueDeviceName");
-                        lc.Id = GetEmementInnerText(item, "Id");
-                        lc.refID = GetEmementInnerText(item, "refID");
-                        lc.ParentID = GetEmementInnerText(item, "ParentID");
-                        lc.Title = GetEmementInnerText(item, "title");
-                        lc.Album = GetEmementInnerText(item, "Album");
-                        lc.Artist = GetEmementInnerText(item, "Artist");
-                        lc.Genre = GetEmementInnerText(item, "Genre");
-                        lc.TrackNumber = GetEmementInnerText(item, "TrackNumber");
-                        lc.Duration = GetEmementInnerText(item, "Duration");
-                        lc.Size = GetEmementInnerText(item, "Size");
-                        lc.Date = GetEmementInnerText(item, "Date");
-                        lc.SharePath = GetEmementInnerText(item, "LibraryPath");
-                        lc.LibraryPath = GetEmementInnerText(item, "LibraryPath");
-                        lc.StoragePath = GetEmementInnerText(item, "StoragePath");
-                        lc.ArtUri = GetEmementInnerText(item, "ArtUri2");
-                        lc.SortTag = GetEmementInnerText(item, "SortTag");
-                        lc.BitRate = GetEmementInnerText(item, "BitRate");
-                        lc.ColorDepth = GetEmementInnerText(item, "ColorDepth");
-                        lc.Author = GetEmementInnerText(item, "Author");
-                        lc.Publisher = GetEmementInnerText(item, "Publisher");
-                        lc.Description = GetEmementInnerText(item, "Description");
-                        lc.Resolution = GetEmementInnerText(item, "Resolution");
-                        lc.Contributor = GetEmementInnerText(item, "Contributor");
-                        lc.Director = GetEmementInnerText(item, "Director");
-                        lc.Producer = GetEmementInnerText(item, "Producer");
-                        lc.Region = GetEmementInnerText(item, "Region");
-                        lc.Rating = GetEmementInnerText(item, "Rating");
+                        lc.UniqueDeviceName = GetElementInnerText(item, "UniqueDeviceName");
+                        lc.Id = GetElementInnerText(item, "Id");
+                        lc.refID = GetElementInnerText(item, "refID");
+                        lc.ParentID = GetElementInnerText(item, "ParentID");
+                        lc.Title = GetElementInnerText(item, "title");
+                        lc.Album = GetElementInnerText(item, "Album");
+                        lc.Artist = GetElementInnerText(item, "Artist");
+                        lc.Genre = GetElementInnerText(item, "Genre");
+                        lc.TrackNumber = GetElementInnerText(item, "TrackNumber");
+                        lc.Duration = GetElementInnerText(item, "Duration");
+                        lc.Size = GetElementInnerText(item, "Size");
+                        lc.Date = GetElementInnerText(item, "Date");
+                        lc.SharePath = GetElementInnerText(item, "LibraryPath");
+                        lc.LibraryPath = GetElementInnerText(item, "LibraryPath");
+                        lc.StoragePath = GetElementInnerText(item, "StoragePath");
+                        lc.ArtUri = GetElementInnerText(item, "ArtUri2");
+                        lc.SortTag = GetElementInnerText(item, "SortTag");
+                        lc.BitRate = GetElementInnerText(item, "BitRate");
+                        lc.ColorDepth = GetElementInnerText(item, "ColorDepth");
+                        lc.Author = GetElementInnerText(item, "Author");
+                        lc.Publisher = GetElementInnerText(item, "Publisher");
+                        lc.Description = GetElementInnerText(item, "Description");
+                        lc.Resolution = GetElementInnerText(item, "Resolution");
+                        lc.Contributor = GetElementInnerText(item, "Contributor");
+                        lc.Director = GetElementInnerText(item, "Director");
+                        lc.Producer = GetElementInnerText(item, "Producer");
+                        lc.Region = GetElementInnerText(item, "Region");
+                        lc.Rating = GetElementInnerText(item, "Rating");
                         // The comparison ignores case. Any value other than "true", including a
                         // missing element, gives false.
-                        lc.SubTitle = GetEmementInnerText(item, "SubTitle").ToLower() == "true" ? true : false;
-                        lc.SubTitlePath = GetEmementInnerText(item, "SubTitlePath");
-                        lc.Valid = GetEmementInnerText(item, "Valid").ToLower() == "true" ? true : false;
+                        lc.SubTitle = GetElementInnerText(item, "SubTitle").ToLower() == "true" ? true : false;
+                        lc.SubTitlePath = GetElementInnerText(item, "SubTitlePath");
+                        lc.Valid = GetElementInnerText(item, "Valid").ToLower() == "true" ? true : false;
 
                         // Normalises the name to the uuid: form. An empty value becomes just
                         // "uuid:".
                         if (!lc.UniqueDeviceName.Contains("uuid:"))
                             lc.UniqueDeviceName = "uuid:" + lc.UniqueDeviceName;
 
-                        string type = GetEmementInnerText(item, "Type");
+                        string type = GetElementInnerText(item, "Type");
 
                         // Types that are missing or not recognised are treated as video.
                         switch (type)
@@ -155,11 +155,11 @@ namespace DMCStack.Utils
                         {
                             Resource res = new Resource();
 
-                            res.ProtocolInfo = GetEmementInnerText(resource, "ProtocolInfo");
-                            res.Url = GetEmementInnerText(resource, "Url");
-                            res.BitRate = GetEmementInnerText(resource, "BitRate");
-                            res.Duration = GetEmementInnerText(resource, "Duration");
-                            res.Resolution = GetEmementInnerText(resource, "Resolution");
+                            res.ProtocolInfo = GetElementInnerText(resource, "ProtocolInfo");
+                            res.Url = GetElementInnerText(resource, "Url");
+                            res.BitRate = GetElementInnerText(resource, "BitRate");
+                            res.Duration = GetElementInnerText(resource, "Duration");
+                            res.Resolution = GetElementInnerText(resource, "Resolution");
 
                             if (string.IsNullOrEmpty(res.BitRate)) res.BitRate = "0";
                             if (string.IsNullOrEmpty(res.Duration)) res.Duration = "0";
@@ -194,7 +194,7 @@ namespace DMCStack.Utils
         /// or an empty string; it never returns null. Every child must be an element, since a text
         /// or comment child fails the cast.
         /// </summary>
-        private static String GetEmementInnerText(XmlElement item, string name)
+        private static String GetElementInnerText(XmlElement item, string name)
         {
             foreach (XmlElement childNode in item)
             {

@@ -47,7 +47,6 @@ namespace DMCStack.Utils
             if (myIpAddress == "")
             {
                 IPHostEntry localhost = Dns.GetHostEntry("");
-                IPAddress[] ipaddress = localhost.AddressList;
                 for (int i = 0; i < localhost.AddressList.Length; i++)
                 {
                     try

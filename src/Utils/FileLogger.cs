@@ -78,7 +78,6 @@ namespace DMCStack.Utils
         /// </summary>
         private void ThreadFlushProc(object state)
         {
-            FileInfo fi = new FileInfo(fileName);
             // After Stop the loop goes on until lines buffered meanwhile are written too.
             while (run || localBuffer.Length > 0)
             {

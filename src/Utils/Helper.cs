@@ -231,7 +231,6 @@ namespace DMCStack.Utils
 
                 IAsyncResult result = tcp.BeginConnect(deviceAccess.Host, deviceAccess.Port, null, null);
                 tcp.ReceiveTimeout = 2000;
-                System.Threading.AutoResetEvent waitHandle = new System.Threading.AutoResetEvent(false);
                 try
                 {
                     if (!result.AsyncWaitHandle.WaitOne(2000) || !result.IsCompleted)
@@ -411,8 +410,6 @@ namespace DMCStack.Utils
         {
             try
             {
-                TcpClient tcp = new TcpClient();
-
                 FileLogger.Instance.Log(LogLevel.INFO, "GetDeviceIPAddress : " + device.FriendlyName);
                 UPNPLib.IUPnPDeviceDocumentAccess access = (UPNPLib.IUPnPDeviceDocumentAccess)device;
                 Uri deviceAccess = new Uri(access.GetDocumentURL());
@@ -420,8 +417,6 @@ namespace DMCStack.Utils
                 FileLogger.Instance.Log(LogLevel.INFO, "GetDeviceIPAddress DocumentURL : " + deviceAccess.ToString());
                 FileLogger.Instance.Log(LogLevel.INFO, "GetDeviceIPAddress Host : " + deviceAccess.Host);
                 IPAddress[] address = Dns.GetHostAddresses(deviceAccess.Host);
-                foreach (IPAddress ip in address)
-                { }
                 return address[0];
             }
             catch (Exception)
@@ -440,15 +435,15 @@ namespace DMCStack.Utils
         {
             string result = string.Empty;
             string[] pathStr = path.Split(new char[] { '\\', '/' });
-            int pazele = pathStr.Length - 1;
+            int index = pathStr.Length - 1;
             int lay = 0;
-            while (0 <= pazele)
+            while (0 <= index)
             {
                 if (lay >= layer)
                     break;
 
-                result = lay == 0 ? pathStr[pazele] : pathStr[pazele] + "\\" + result;
-                pazele--;
+                result = lay == 0 ? pathStr[index] : pathStr[index] + "\\" + result;
+                index--;
                 lay++;
             }
             return result;
@@ -469,7 +464,7 @@ namespace DMCStack.Utils
             byte[] ip_addr = ipaddr.GetAddressBytes();
             Int32 ip = BitConverter.ToInt32(ip_addr, 0);
 
-            if (NativeMethods.SendARP(BitConverter.ToInt32(ip_addr, 0), 0, byte_mac_addr, ref mac_addr_len) != 0)
+            if (NativeMethods.SendARP(ip, 0, byte_mac_addr, ref mac_addr_len) != 0)
                 return null;
 
             StringBuilder macAddressAsString = new StringBuilder(byte_mac_addr.Length);

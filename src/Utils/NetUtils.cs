@@ -134,7 +134,6 @@ namespace DMCStack.Utils
         {
 
             IPHostEntry localhost = Dns.GetHostEntry("");
-            IPAddress[] ipaddress = localhost.AddressList;
             for (int i = 0; i < localhost.AddressList.Length; i++)
             {
                 try

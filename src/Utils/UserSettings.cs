@@ -609,11 +609,11 @@ namespace DMCStack.Utils
                 writer.WriteElementString(SLIDESHOW_TIMEOUT_NODE, SlideShowTimeout.ToString());
                 writer.WriteElementString(SHOW_SHARING_OPTIONS_NODE, ShowSharingOptions.ToString());
                 writer.WriteElementString(LOCALPLAYER_ON_NODE, LocalPlayerOn.ToString());
-                writer.WriteElementString(SET_LOGLEVEL_NODE, this.LogLevel.ToString());
+                writer.WriteElementString(SET_LOGLEVEL_NODE, this.LogLevel);
                 writer.WriteElementString(INITIAL_AGGR_DELAY_NODE, 
                     InitialAggregationDelay.ToString());
                 writer.WriteElementString(CACHE_EXPIRATION_NODE, ExpirationDaysOfCache.ToString());
-                writer.WriteElementString(EXCLUDED_CLASSES_NODE, ExcludingClassesFromAggregation.ToString());
+                writer.WriteElementString(EXCLUDED_CLASSES_NODE, ExcludingClassesFromAggregation);
                 writer.WriteElementString(LAST_SELECTED_RENDERER_NODE, LastSelectedRendererID);
                 writer.WriteElementString(LOCAL_PLAYER_PROTOCOL_INFO, LocalPlayerProtocolInfo);
 
@@ -742,8 +742,6 @@ namespace DMCStack.Utils
 
                      doc.Load(Path.Combine(UserApplicationDirectory, 
                          string.Format(@"User\{0}\"+DMSLIST_FILE, UserInfo.UserName)));
-
-                     XmlNodeList nodeList = doc.SelectNodes("//DMSLIST/LIST");
 
                      foreach (string each in DMSLists)
                      {
