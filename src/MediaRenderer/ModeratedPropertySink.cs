@@ -34,7 +34,7 @@ namespace DMCStack.MediaRenderer
 			if (!_value.Equals(_newValue))
 			{
 				_value = _newValue;
-				PropertyChanged((object)this, new PropertyChangedEventArgs("Value"));
+				PropertyChanged(this, new PropertyChangedEventArgs("Value"));
 			}
 		}
 
@@ -52,7 +52,7 @@ namespace DMCStack.MediaRenderer
 			fFirstValueChange = false;
 
 			_value = val;
-			PropertyChanged((object)this, new PropertyChangedEventArgs("Value"));
+			PropertyChanged(this, new PropertyChangedEventArgs("Value"));
 
 			_newValue = val;
 			_timer.Stop();

@@ -498,19 +498,19 @@ namespace DMCStack.MediaRenderer
 		private void GetRendererMaxVolumeData(string scpdURL)
 		{
 			XElement root = XElement.Load(scpdURL);
-			foreach(XElement nn in root.Nodes())
+			foreach(XElement section in root.Nodes())
 			{
-				if(nn.Name.LocalName.Equals("serviceStateTable"))
+				if(section.Name.LocalName.Equals("serviceStateTable"))
 				{
-					foreach(XElement en in nn.Nodes())
+					foreach(XElement stateVariable in section.Nodes())
 					{
-						if (en.Name.LocalName.Equals("stateVariable"))
+						if (stateVariable.Name.LocalName.Equals("stateVariable"))
 						{
-							foreach (XElement ne in en.Nodes())
+							foreach (XElement field in stateVariable.Nodes())
 							{
-								if (ne.Name.LocalName.Equals("name") && ne.Value.Equals("Volume"))
+								if (field.Name.LocalName.Equals("name") && field.Value.Equals("Volume"))
 								{
-									foreach(XElement node in en.Nodes())
+									foreach(XElement node in stateVariable.Nodes())
 									{
 										if (node.Name.LocalName.Equals("allowedValueRange"))
 										{

@@ -233,9 +233,9 @@ namespace DMCStack.MediaRenderer
         public PlayListItemPosition GetCurrentTrackPosition(PlayListItem item)
         {
             uint track = 0;
-            int TrackDur = 0;
-            int bytesLoaded = 0;
-            string TrackMetaData = String.Empty, rDuration = String.Empty, rAbsTime = String.Empty, TrackURI = String.Empty, rAbsCount = String.Empty;
+            int absCount = 0;
+            int relCount = 0;
+            string TrackMetaData = String.Empty, rDuration = String.Empty, relTime = String.Empty, TrackURI = String.Empty, absTime = String.Empty;
 
             // Reading a position initialises on demand when an item is given. With no item and no
             // initialisation, the result is a zero position.
@@ -262,16 +262,16 @@ namespace DMCStack.MediaRenderer
                         (playState == PlayState.Pause) ||
                         (playState == PlayState.Stopped))
                     {
-                        transport.GetPositionInfo((uint)transportInstanceId, ref track, ref rDuration, ref TrackMetaData, ref TrackURI, ref rAbsTime, ref rAbsCount, ref bytesLoaded, ref TrackDur);
+                        transport.GetPositionInfo((uint)transportInstanceId, ref track, ref rDuration, ref TrackMetaData, ref TrackURI, ref relTime, ref absTime, ref relCount, ref absCount);
 
-                        TimeSpan SPos = TimeSpan.Parse(rDuration);
+                        TimeSpan duration = TimeSpan.Parse(rDuration);
                         // A reported duration of zero, such as "0:00:00", falls back to the
                         // duration of the resolution chosen in Play.
-                        if (SPos.TotalSeconds == 0)
-                            SPos = currentTrackDuration;
+                        if (duration.TotalSeconds == 0)
+                            duration = currentTrackDuration;
                         // Both values are H:MM:SS strings from the renderer. For example,
                         // "0:03:25" parses to 205 seconds.
-                        return new PlayListItemPosition(SPos,  TimeSpan.Parse(rAbsTime));
+                        return new PlayListItemPosition(duration,  TimeSpan.Parse(relTime));
                     }
                 }
             }
@@ -297,7 +297,6 @@ namespace DMCStack.MediaRenderer
                 // description URL, bounded by a 2000 ms wait, so an unreachable renderer costs
                 // about two seconds per call.
                 IAsyncResult wait = tcp.BeginConnect(currentDeviceURL.Host, currentDeviceURL.Port, null, null);
-                AutoResetEvent waitHandle = new AutoResetEvent(false);
                 try
                 {
                     if (wait.AsyncWaitHandle.WaitOne(2000) && wait.IsCompleted)
@@ -331,7 +330,7 @@ namespace DMCStack.MediaRenderer
                         Logger.Log(LogLevel.OFF, "VerifyDeviceAccessible error StandardError.Network");
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     try
                     {
@@ -380,13 +379,13 @@ namespace DMCStack.MediaRenderer
 
         public String GetTransportInfo()
         {
-            string TrackMetaData = String.Empty, rDuration = String.Empty, rAbsTime = String.Empty;
+            string state = String.Empty, status = String.Empty, speed = String.Empty;
             try
             {
                 VerifyDeviceAccessibleNetwork = true;
                 VerifyDeviceAccessible();
-                transport.GetTransportInfo((uint)transportInstanceId, ref TrackMetaData, ref rDuration, ref rAbsTime);
-                return TrackMetaData.ToUpperInvariant();
+                transport.GetTransportInfo((uint)transportInstanceId, ref state, ref status, ref speed);
+                return state.ToUpperInvariant();
             }
             catch (StandardErrorException e)
             {
@@ -401,7 +400,7 @@ namespace DMCStack.MediaRenderer
             {
                 if (!disposed)
                 {
-                    string TrackMetaData = String.Empty, rDuration = String.Empty, rAbsTime = String.Empty;
+                    string state = String.Empty, status = String.Empty, speed = String.Empty;
                     try
                     {
                         VerifyDeviceAccessibleNetwork = true;
@@ -409,8 +408,8 @@ namespace DMCStack.MediaRenderer
                         // The first value returned is stored as the transport state. It is
                         // upper-cased so comparisons with "PLAYING", "STOPPED" and the rest match
                         // whatever casing the renderer uses.
-                        transport.GetTransportInfo((uint)transportInstanceId, ref TrackMetaData, ref rDuration, ref rAbsTime);
-                        currentState = TrackMetaData.ToUpperInvariant();
+                        transport.GetTransportInfo((uint)transportInstanceId, ref state, ref status, ref speed);
+                        currentState = state.ToUpperInvariant();
                         renderer.Update("TransportInfo", currentState);
                     }
                     catch (StandardErrorException exc)
@@ -511,7 +510,7 @@ namespace DMCStack.MediaRenderer
 
                     // Returns true only if both the set and the read-back complete without an
                     // exception; the value read back does not change the result.
-                    rendererClass.GetVolume((uint)rendererInstanceId, "Master", ref (ulVolume));
+                    rendererClass.GetVolume((uint)rendererInstanceId, "Master", ref ulVolume);
                     return true;
                 }
                 catch(SystemException exc)
@@ -534,7 +533,7 @@ namespace DMCStack.MediaRenderer
                 {
                     UInt16 ulVolume = 0;
                     /// Retrieves audio volume level for a specified audio channel of an audio rendering device
-                    rendererClass.GetVolume((uint)rendererInstanceId, "Master", ref (ulVolume));
+                    rendererClass.GetVolume((uint)rendererInstanceId, "Master", ref ulVolume);
                     return ulVolume;
                 }
                 catch (SystemException exc)
@@ -914,8 +913,8 @@ namespace DMCStack.MediaRenderer
                 }
                 try
                 {
-                    UInt32 Track = 0;
-                    string TrackMetaData = String.Empty, MediaDuration = String.Empty;
+                    UInt32 NrTracks = 0;
+                    string MediaDuration = String.Empty;
                     string CurrentURI = String.Empty, CurrentURIMetaData = String.Empty;
                     string NextURI = String.Empty, NextURIMetaData = String.Empty, PlayMedium = String.Empty;
                     string RecordMedium = String.Empty, WriteStatus = String.Empty;
@@ -923,7 +922,7 @@ namespace DMCStack.MediaRenderer
                     // The media duration, or failing that the duration from the position info,
                     // must be non-zero for the seek to go ahead.
                     transport.GetMediaInfo((uint)transportInstanceId,
-                        ref Track,
+                        ref NrTracks,
                         ref MediaDuration,
                         ref CurrentURI,
                         ref CurrentURIMetaData,

@@ -138,9 +138,9 @@ namespace DMCStack.MediaRenderer
 		                            UPNPLib.UPnPDevice pDevice,
 		                            ref System.Guid pIntf)
 		{
-			UPNPLib.IUPnPDevice device = (UPNPLib.IUPnPDevice)pDevice;
+			UPNPLib.IUPnPDevice device = pDevice;
 			// A ref parameter cannot be captured by a lambda, so it is copied to a local first.
-			System.Guid _plntf = pIntf;
+			System.Guid interfaceGuid = pIntf;
 			BackgroundWorker worker = new BackgroundWorker();
 			// Set only by the worker and read only in the completion handler, which runs after the
 			// worker finishes.
@@ -258,8 +258,8 @@ namespace DMCStack.MediaRenderer
 								Manufacturer = device.ManufacturerName,
 								ModelName = device.ModelName,
 								ModelNumber = device.ModelNumber,
-								GUID = _plntf,
-								NetworkInterfaceAddress = Helper.GetIPAddressForInterface(_plntf),
+								GUID = interfaceGuid,
+								NetworkInterfaceAddress = Helper.GetIPAddressForInterface(interfaceGuid),
 								IPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)pDevice)
 							};
 							renderer.Control = new RendererControl(renderer);
