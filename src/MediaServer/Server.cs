@@ -20,14 +20,14 @@ namespace DMCStack.MediaServer
 
         private bool disposed = false;
 
-        private IServerManager _serverManger = null;
+        private IServerManager _serverManager = null;
 
         private ContentDirectoryClass ContentDirectory { get; set; }
 
         public IServerManager ServerManager
         {
-            get { return this._serverManger; }
-            set { this._serverManger = value; }
+            get { return this._serverManager; }
+            set { this._serverManager = value; }
         }
 
         public IUPnPDevice InternalDevice { get; set; }
@@ -82,9 +82,7 @@ namespace DMCStack.MediaServer
                     return this.ContentDirectory;
 
                 FileLogger.Instance.Log(LogLevel.OFF, string.Format("DEV (TEST LOG) ===== Server GetContentDirectory Start : {0}", Name));
-                ContentDirectoryClass localCdc = null;
-
-                localCdc = new ContentDirectoryClass();
+                ContentDirectoryClass localCdc = new ContentDirectoryClass();
                 localCdc.Init(this.InternalDevice);
 
                 FileLogger.Instance.Log(LogLevel.OFF, string.Format("DEV (TEST LOG) ===== Server GetContentDirectory End : {0}", Name));
@@ -140,8 +138,6 @@ namespace DMCStack.MediaServer
                     catch (System.Runtime.InteropServices.COMException exception)
                     {
                         Logger.Log(LogLevel.CRITICAL, "GetContainers", exception);
-
-                        uint errorcode = (uint)exception.ErrorCode;
                         break;
                     }
 
@@ -172,7 +168,7 @@ namespace DMCStack.MediaServer
                             items.Add(new LibraryContainer(this, obj));
                     }
 
-                    Marshal.ReleaseComObject((System.Object)objlist);
+                    Marshal.ReleaseComObject(objlist);
                 }
 
                 items.Sort(SortContainerByName);
@@ -197,8 +193,6 @@ namespace DMCStack.MediaServer
 
             if (!lc.IsContainer)
                 return items;
-
-            int resultlen = 0;
 
             ContentDirectoryClass cdc = null;
 
@@ -228,8 +222,6 @@ namespace DMCStack.MediaServer
                         // A COM error here is logged at INFO and ends paging; items already read
                         // are kept.
                         Logger.Log(LogLevel.INFO, "GetContainers", exception);
-
-                        uint errorcode = (uint)exception.ErrorCode;
                         break;
                     }
 
@@ -237,7 +229,6 @@ namespace DMCStack.MediaServer
                         break;
 
                     index += numresults;
-                    resultlen += result.Length;
 
                     var objlist = new UPnPObjectCollectionClass();
 
@@ -253,7 +244,7 @@ namespace DMCStack.MediaServer
                             items.Add(new LibraryContainer(this, obj));
                     }
 
-                    Marshal.ReleaseComObject((System.Object)objlist);
+                    Marshal.ReleaseComObject(objlist);
                 }
 
                 items.Sort(SortContainerByName);
@@ -301,8 +292,6 @@ namespace DMCStack.MediaServer
                     catch (System.Runtime.InteropServices.COMException exception)
                     {
                         Logger.Log(LogLevel.CRITICAL, "GetContainerFirstItem", exception);
-
-                        uint errorcode = (uint)exception.ErrorCode;
                     }
 
                     var objlist = new UPnPObjectCollectionClass();
@@ -402,8 +391,6 @@ namespace DMCStack.MediaServer
                     catch (System.Runtime.InteropServices.COMException exception)
                     {
                         Logger.Log(LogLevel.CRITICAL, "GetContainers", exception);
-
-                        uint errorcode = (uint)exception.ErrorCode;
                         break;
                     }
 
@@ -421,7 +408,7 @@ namespace DMCStack.MediaServer
                             items.Add(new LibraryContainer(this, obj));
                     }
 
-                    Marshal.ReleaseComObject((System.Object)objlist);
+                    Marshal.ReleaseComObject(objlist);
                 }
 
                 items.Sort(SortContainerByName);

@@ -63,7 +63,7 @@ namespace DMCStack.MediaServer
             UPnPDevice device = finder.FindByUDN(udn);
             if (device != null)
             {
-                IUPnPDevice inDevice = (IUPnPDevice)device;
+                IUPnPDevice inDevice = device;
                 Server server = new Server()
                 {
                     ServerManager = this,
@@ -93,13 +93,13 @@ namespace DMCStack.MediaServer
                             {
                                 ServerManager = this,
                                 InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)_device.Value,
-                                UniqueDeviceName = ((IUPnPDevice)_device.Value).UniqueDeviceName,
-                                Name = Helper.FormatFriendlyName(((IUPnPDevice)_device.Value).FriendlyName),
-                                ModelName = ((IUPnPDevice)_device.Value).ModelName,
-                                Description = ((IUPnPDevice)_device.Value).Description,
+                                UniqueDeviceName = _device.Value.UniqueDeviceName,
+                                Name = Helper.FormatFriendlyName(_device.Value.FriendlyName),
+                                ModelName = _device.Value.ModelName,
+                                Description = _device.Value.Description,
                                 IPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)_device.Value),
                             };
-                            ServerMap[((IUPnPDevice)_device.Value).UniqueDeviceName] = server;
+                            ServerMap[_device.Value.UniqueDeviceName] = server;
 
                             return server;
                         }
