@@ -124,8 +124,6 @@ using DMCStack.Utils;
                 SQLiteCommand m_SqlCmd = new SQLiteCommand(m_dbConnection);
 				m_SqlCmd.CommandText = "DELETE FROM tbl_delfolder"; 
 
-				List<string> delFolders = new List<string>();
-
                 m_SqlCmd.ExecuteNonQuery();
 
                 m_dbConnection.Close();
@@ -257,7 +255,6 @@ using DMCStack.Utils;
 					DB.Fill(data);
 					FileLogger.Instance.Log(DMCStack.Utils.LogLevel.INFO, "ProcGetContentList SQLiteDataAdapter Fill Completed");
                     DataTable dt = data.Tables[0];    
-                    LibraryCollection result = new LibraryCollection();
 					FileLogger.Instance.Log(DMCStack.Utils.LogLevel.INFO, "ProcGetContentList  dt.Rows : " + dt.Rows.Count.ToString());
 					
 					foreach (DataRow item in dt.Rows)
@@ -299,9 +296,9 @@ using DMCStack.Utils;
 			public string ID, ArtUri;
 		}
 
-		List<StringArtUri> MusicAriUri = new List<StringArtUri>();
-		List<StringArtUri> PhotoAriUri = new List<StringArtUri>();
-		List<StringArtUri> VideoAriUri = new List<StringArtUri>();
+		List<StringArtUri> MusicArtUri = new List<StringArtUri>();
+		List<StringArtUri> PhotoArtUri = new List<StringArtUri>();
+		List<StringArtUri> VideoArtUri = new List<StringArtUri>();
 		
 		public string ServerIpAddress 
 		{
@@ -317,7 +314,7 @@ using DMCStack.Utils;
 					if (ipAddress != "")
 					{
 						string[] ipType = ipAddress.Split(':');
-						if ((ipType[ipType.Length - 1].ToString() == "0")
+						if ((ipType[ipType.Length - 1] == "0")
 						    || (ipType[ipType.Length - 1] == null))
 						{
 							ipAddress = ProcGetIpAddr();
@@ -340,7 +337,7 @@ using DMCStack.Utils;
 						// An empty address splits into one empty part, which is not "0"; it is
 						// returned but not cached, so a later read asks again.
 						string[] ipType = ipAddress.Split(':');
-						if ((ipType[ipType.Length - 1].ToString() == "0")
+						if ((ipType[ipType.Length - 1] == "0")
 						|| (ipType[ipType.Length - 1] == null))
 						{
 							System.Threading.Thread.Sleep(1000);
@@ -353,7 +350,7 @@ using DMCStack.Utils;
 
 						count++;
 					}
-					while (count < (5) && !loadedMyIpAddress);
+					while (count < 5 && !loadedMyIpAddress);
                 }
                 catch { }
 
@@ -405,31 +402,31 @@ using DMCStack.Utils;
 		{
 			try
 			{
-				string ariUri = "";
+				string artUri = "";
 
 				if (type == DMCStack.Common.LibraryObjectType.VideoItem)
 				{
-					foreach (var item in VideoAriUri)
+					foreach (var item in VideoArtUri)
 					{
-						if (id == item.ID) ariUri = item.ArtUri;
+						if (id == item.ID) artUri = item.ArtUri;
 					}
 				}
 				else if (type == DMCStack.Common.LibraryObjectType.ImageItem)
 				{
-					foreach (var item in PhotoAriUri)
+					foreach (var item in PhotoArtUri)
 					{
-						if (id == item.ID) ariUri = item.ArtUri;
+						if (id == item.ID) artUri = item.ArtUri;
 					}
 				}
 				else if (type == DMCStack.Common.LibraryObjectType.AudioItem)
 				{
-					foreach (var item in MusicAriUri)
+					foreach (var item in MusicArtUri)
 					{
-						if (id == item.ID) ariUri = item.ArtUri;
+						if (id == item.ID) artUri = item.ArtUri;
 					}
 				}				
 
-				return string.Format("{0}Thumbnail\\{1}.jpg", Utils.UserSettings.Instance.UserApplicationDirectory, ariUri);
+				return string.Format("{0}Thumbnail\\{1}.jpg", Utils.UserSettings.Instance.UserApplicationDirectory, artUri);
 			}
 			catch
 			{
@@ -449,9 +446,9 @@ using DMCStack.Utils;
 
 			try
 			{
-				VideoAriUri.Clear();
-				PhotoAriUri.Clear();
-				MusicAriUri.Clear();
+				VideoArtUri.Clear();
+				PhotoArtUri.Clear();
+				MusicArtUri.Clear();
 
 				SQLiteCommand command = new SQLiteCommand(m_dbConnection);
 
@@ -465,7 +462,7 @@ using DMCStack.Utils;
 
 					foreach (DataRow row in table.Rows)
 					{
-						VideoAriUri.Add(new StringArtUri(row[0].ToString(), row[1].ToString()));
+						VideoArtUri.Add(new StringArtUri(row[0].ToString(), row[1].ToString()));
 					}
 				}
 
@@ -478,7 +475,7 @@ using DMCStack.Utils;
 
 					foreach (DataRow row in table.Rows)
 					{
-						PhotoAriUri.Add(new StringArtUri(row[0].ToString(), row[1].ToString()));
+						PhotoArtUri.Add(new StringArtUri(row[0].ToString(), row[1].ToString()));
 					}
 				}
 
@@ -491,7 +488,7 @@ using DMCStack.Utils;
 
 					foreach (DataRow row in table.Rows)
 					{
-						MusicAriUri.Add(new StringArtUri(row[0].ToString(), row[1].ToString()));
+						MusicArtUri.Add(new StringArtUri(row[0].ToString(), row[1].ToString()));
 					}
 				}
 
@@ -767,7 +764,7 @@ using DMCStack.Utils;
             item.Artist = GetElementText(didlRoot, "artist");
             item.Date = GetElementText(didlRoot, "date");
 
-			var resourceItems = didlRoot.Descendants("res").Select(resItem => resItem);
+			var resourceItems = didlRoot.Descendants("res");
 			int firstIndex = 0;			         
 
 			foreach (var resItem in resourceItems)
@@ -814,7 +811,7 @@ using DMCStack.Utils;
 			item.ArtUri = GetArtUriPath(item.Id, DMCStack.Common.LibraryObjectType.VideoItem);
 			item.Date = GetElementText(didlRoot, "date");
 
-			var resourceItems = didlRoot.Descendants("res").Select(resItem => resItem);
+			var resourceItems = didlRoot.Descendants("res");
 			int firstIndex = 0;	          
 			bool hasSubTitle = false;
 
@@ -925,7 +922,7 @@ using DMCStack.Utils;
 
 			item.Date = GetElementText(didlRoot, "date");
 
-			var resourceItems = didlRoot.Descendants("res").Select(resItem => resItem);
+			var resourceItems = didlRoot.Descendants("res");
 			int firstIndex = 0;
 
 			foreach (var resItem in resourceItems)

@@ -528,15 +528,15 @@ namespace DMCStack.MediaServerAggregation
 								}
 								else
 								{
-									bool IsShow = false;	// 폴더나열을 막기 위한 조건문
-									foreach(var ExcClass in excludingClasses)
+									bool isExcluded = false;	// 폴더나열을 막기 위한 조건문
+									foreach(var excludedClass in excludingClasses)
 									{
-										if(upnpObj.Class.Contains(ExcClass))
+										if(upnpObj.Class.Contains(excludedClass))
 										{
-											IsShow = true;
+											isExcluded = true;
 										}
 									}
-									if(!IsShow)
+									if(!isExcluded)
 									{
 										isInFolder = this.UpdateCollectionItems(collection,
 																  server,
@@ -596,8 +596,7 @@ namespace DMCStack.MediaServerAggregation
 			{
                 Server server = this.tempManager.FindByUDN(item.LibraryContainer.Server.UniqueDeviceName);
 				bool isFound = false;
-				LibraryCollection lc = new LibraryCollection();
-				bool isCancelEvent = false;
+				bool hasMetadata = false;
 
 				//Check device isn't available
 				if (!isFound)
@@ -624,15 +623,15 @@ namespace DMCStack.MediaServerAggregation
 
 					if (numReturned != 1)
 					{
-						isCancelEvent = false;
+						hasMetadata = false;
 					}
 					else
 					{
 						item.LibraryContainer.Metadata = result;
-						isCancelEvent = true;
+						hasMetadata = true;
 					}
 				}
-				return isCancelEvent;
+				return hasMetadata;
 			}
 			catch
 			{
@@ -645,7 +644,7 @@ namespace DMCStack.MediaServerAggregation
 		/// pumps the Windows Forms message loop while browsing. The result is true when the item
 		/// was found at any depth.
 		/// </summary>
-		private bool UpdateCollectionItems2(LibraryCollection collection,
+		private bool UpdateCollectionItemsUntilFound(LibraryCollection collection,
 		  Server server,
 		  Server serverForBrowse,
 		  string targetID,
@@ -764,17 +763,17 @@ namespace DMCStack.MediaServerAggregation
 						}
 						else
 						{
-							bool IsShow = false;	// 폴더나열을 막기 위한 조건문
-							foreach(var ExcClass in excludingClasses)
+							bool isExcluded = false;	// 폴더나열을 막기 위한 조건문
+							foreach(var excludedClass in excludingClasses)
 							{
-								if(upnpObj.Class.Contains(ExcClass))
+								if(upnpObj.Class.Contains(excludedClass))
 								{
-									IsShow = true;
+									isExcluded = true;
 								}
 							}
-							if(!IsShow)
+							if(!isExcluded)
 							{
-								isInFolder = this.UpdateCollectionItems2(collection,
+								isInFolder = this.UpdateCollectionItemsUntilFound(collection,
 														  server,
 														  serverForBrowse,
 														  upnpObj.Id,
@@ -825,7 +824,7 @@ namespace DMCStack.MediaServerAggregation
 		{
 			string result = string.Empty;
 			string parent = string.Empty;
-			string result2 = string.Empty;
+			string metadata = string.Empty;
 			uint startIdx = 0;
 			uint requestCount = 1;
 			uint returned = 0;
@@ -836,7 +835,7 @@ namespace DMCStack.MediaServerAggregation
 			try
 			{
 				contentDirectory.Browse(targetID, "BrowseMetadata", "*",
-								startIdx, requestCount, string.Empty, ref result2,
+								startIdx, requestCount, string.Empty, ref metadata,
 								ref returned, ref total, ref updateID);
 			}
 			catch (System.Runtime.InteropServices.COMException exception)
@@ -846,7 +845,7 @@ namespace DMCStack.MediaServerAggregation
 			}
 
 			UPNPAVTOOLKITlib.UPnPObjectCollectionClass upnpCollection = new UPNPAVTOOLKITlib.UPnPObjectCollectionClass();
-			upnpCollection.Init(Helper.SanitizeDIDLLiteString(result2));
+			upnpCollection.Init(Helper.SanitizeDIDLLiteString(metadata));
 
 			foreach (UPNPAVTOOLKITlib.IUPnPObject upnpObj in upnpCollection)
 			{
