@@ -767,8 +767,6 @@ namespace DMCStack.Common
                         {
                             var fullRes = internalObject.GetPropertyString("res", i);
 
-                            var tRes = fullRes.Split(new[] { "sub=" }, StringSplitOptions.RemoveEmptyEntries);
-
                             SubTitle = true;
                             SubTitlePath = fullRes;
                             break;
@@ -776,8 +774,6 @@ namespace DMCStack.Common
                         else if (protocol.Contains("http-get:*:text/srt"))
                         {
                             var fullRes = internalObject.GetPropertyString("res", i);
-
-                            var tRes = fullRes.Split(new[] { "sub=" }, StringSplitOptions.RemoveEmptyEntries);
 
                             SubTitle = true;
                             SubTitlePath = fullRes;
@@ -787,8 +783,6 @@ namespace DMCStack.Common
                         {
                             var fullRes = internalObject.GetPropertyString("res", i);
 
-                            var tRes = fullRes.Split(new[] { "sub=" }, StringSplitOptions.RemoveEmptyEntries);
-
                             SubTitle = true;
                             SubTitlePath = fullRes;
                             break;
@@ -796,8 +790,6 @@ namespace DMCStack.Common
                         else if (protocol.Contains("http-get:*:text/ass"))
                         {
                             var fullRes = internalObject.GetPropertyString("res", i);
-
-                            var tRes = fullRes.Split(new[] { "sub=" }, StringSplitOptions.RemoveEmptyEntries);
 
                             SubTitle = true;
                             SubTitlePath = fullRes;
@@ -807,8 +799,6 @@ namespace DMCStack.Common
                         {
                             var fullRes = internalObject.GetPropertyString("res", i);
 
-                            var tRes = fullRes.Split(new[] { "sub=" }, StringSplitOptions.RemoveEmptyEntries);
-
                             SubTitle = true;
                             SubTitlePath = fullRes;
                             break;
@@ -817,8 +807,6 @@ namespace DMCStack.Common
                         {
                             var fullRes = internalObject.GetPropertyString("res", i);
 
-                            var tRes = fullRes.Split(new[] { "sub=" }, StringSplitOptions.RemoveEmptyEntries);
-
                             SubTitle = true;
                             SubTitlePath = fullRes;
                             break;
@@ -826,8 +814,6 @@ namespace DMCStack.Common
                         else if (protocol.Contains("http-get:*:text/psb"))
                         {
                             var fullRes = internalObject.GetPropertyString("res", i);
-
-                            var tRes = fullRes.Split(new[] { "sub=" }, StringSplitOptions.RemoveEmptyEntries);
 
                             SubTitle = true;
                             SubTitlePath = fullRes;
@@ -1375,17 +1361,15 @@ namespace DMCStack.Common
 
                 try
                 {
-                    Server iServer;
                     // Browse calls are serialized per Server instance. Other code must lock the
                     // same object to be excluded.
-                    lock (iServer = Server)
+                    lock (Server)
                     {
                         contentDirectory.Browse(this.Id, "BrowseMetadata", "*", 0, 1, "", ref res, ref numberReturned, ref total, ref UpdateID);
                     }
                 }
-                catch (COMException ex)
+                catch (COMException)
                 {
-                    int hCode = ex.ErrorCode;
                 }
 
                 UPnPObjectCollectionClass col = new UPnPObjectCollectionClass();
@@ -1438,9 +1422,7 @@ namespace DMCStack.Common
         /// </summary>
         private ContentDirectoryClass GetContentDirectory(IUPnPDevice device)
         {
-            ContentDirectoryClass contentDirectory = null;
-
-            contentDirectory = new ContentDirectoryClass();
+            ContentDirectoryClass contentDirectory = new ContentDirectoryClass();
             contentDirectory.Init(device);
 
             return contentDirectory;
@@ -1457,11 +1439,11 @@ namespace DMCStack.Common
         /// </summary>
         protected LibraryContainer(SerializationInfo info, StreamingContext context)
         {
-            UniqueDeviceName = (string)info.GetString("a");
-            Id = (string)info.GetString("b");
-            refID = (string)info.GetString("c");
-            ParentID = (string)info.GetString("d");
-            Title = (string)info.GetString("e");
+            UniqueDeviceName = info.GetString("a");
+            Id = info.GetString("b");
+            refID = info.GetString("c");
+            ParentID = info.GetString("d");
+            Title = info.GetString("e");
             Album = info.GetString("f");
             Artist = info.GetString("g");
             Genre = info.GetString("h");
@@ -1613,11 +1595,11 @@ namespace DMCStack.Common
         /// <summary>
         /// The parameter carries the name of the changed property.
         /// </summary>
-        protected void OnPropertyChanged(String ImagePath)
+        protected void OnPropertyChanged(String propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(ImagePath));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

@@ -222,16 +222,16 @@ namespace DMCStack.Formats
 			if (a.Size == b.Size)
 				return 0;
 
-            double kAspectRatio = Math.Truncate(((double)a.Size.Width / (double)a.Size.Height) * 10) / 10;
-            double jAspectRatio = Math.Truncate(((double)b.Size.Width / (double)b.Size.Height) * 10) / 10;
-			if (kAspectRatio == jAspectRatio)
+            double aAspectRatio = Math.Truncate(((double)a.Size.Width / (double)a.Size.Height) * 10) / 10;
+            double bAspectRatio = Math.Truncate(((double)b.Size.Width / (double)b.Size.Height) * 10) / 10;
+			if (aAspectRatio == bAspectRatio)
 			{
 				if (a.Size.Height * a.Size.Width >= b.Size.Height * b.Size.Width)
 					return -1;
 				return 1;
 			}
 
-			if (kAspectRatio < jAspectRatio)
+			if (aAspectRatio < bAspectRatio)
 				return 1;
 			else
 				return -1;

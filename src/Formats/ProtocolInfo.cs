@@ -18,7 +18,7 @@ namespace DMCStack.Formats
 		public ProtocolInfo(string infoString)
 		{
 			OriginalString = infoString;
-			this.Format = "*"; ;
+			this.Format = "*";
 
 			//search for format
 			Match match = formatExpression.Match(OriginalString);

@@ -20,12 +20,12 @@ namespace DMCStack.Formats
 			List<Resolution> possibleMatches;
 			possibleMatches = item.AllSupportedResolutions();
 			FileLogger.Instance.Log(LogLevel.OFF, "JK ------- Resolution Count : " + possibleMatches.Count);
-			foreach (var Resolution in possibleMatches)
+			foreach (var resolution in possibleMatches)
 			{
-				FileLogger.Instance.Log(LogLevel.OFF, "JK ------- Resolution : " + item.LibraryContainer.Title + "    " + Resolution.Url);
-				if (!Resolution.Protocol.Contains("CI=1"))
+				FileLogger.Instance.Log(LogLevel.OFF, "JK ------- Resolution : " + item.LibraryContainer.Title + "    " + resolution.Url);
+				if (!resolution.Protocol.Contains("CI=1"))
 				{
-					return Resolution;
+					return resolution;
 				}
 			}
 			if (possibleMatches.Count > 0)
@@ -141,8 +141,8 @@ namespace DMCStack.Formats
 				}
 				//check for specific devices and compatibility profiles
 
-				Resolution preferred = GetSmartShahreDMRResolution(selected, type); ; //for the moment its raw
-				// The result is selected[0] in both branches; GetSmartShahreDMRResolution only
+				Resolution preferred = GetSmartShareDMRResolution(selected, type); //for the moment its raw
+				// The result is selected[0] in both branches; GetSmartShareDMRResolution only
 				// decides whether the warning is logged.
 				if (preferred == null)
 				{
@@ -169,7 +169,7 @@ namespace DMCStack.Formats
 		/// <param name="selected">The selected.</param>
 		/// <param name="type">The type.</param>
 		/// <returns></returns>
-		private Resolution GetSmartShahreDMRResolution(List<Resolution> selected, string type)
+		private Resolution GetSmartShareDMRResolution(List<Resolution> selected, string type)
 		{
 			foreach (Resolution Item in selected)
 			{
