@@ -46,8 +46,8 @@ namespace DMCStack.MediaRenderer
 
 		public void FindRenderers()
 		{
-			string renderer_namespace = "urn:schemas-upnp-org:device:MediaRenderer:1";
-			rendererFinder.Find(renderer_namespace, RendererAdded, RendererRemoved, RendererSearchComplete);
+			string deviceType = "urn:schemas-upnp-org:device:MediaRenderer:1";
+			rendererFinder.Find(deviceType, RendererAdded, RendererRemoved, RendererSearchComplete);
 		}
 
 		public Renderer FindByUDN (string udn)
@@ -154,7 +154,7 @@ namespace DMCStack.MediaRenderer
 					if (device != null && !device.ModelName.Equals (""))
 					{
 						IPAddress address = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)pDevice);
-						string _MacAddress = Helper.GetMacAddress(address.ToString());
+						string macAddress = Helper.GetMacAddress(address.ToString());
 						// Only devices whose description contains "SmartShare" go through the self
 						// checks below; any other device goes straight to the service check.
 						if(device.Description.Contains("SmartShare"))
@@ -170,14 +170,14 @@ namespace DMCStack.MediaRenderer
 
 							// An all-zero MAC means the address could not be matched to hardware,
 							// so such a device is rejected rather than compared.
-							if(_MacAddress != "00-00-00-00-00-00")
+							if(macAddress != "00-00-00-00-00-00")
 							{
 								foreach(string myMacAddress in GetMacAddress())
 								{
-									if(_MacAddress == myMacAddress)
+									if(macAddress == myMacAddress)
 									{
 										FileLogger.Instance.Log(LogLevel.WARNING,"Renderer Add FAIL : Renderer Mac Address == Current Pc Mac Address  :::: UUID == " + device.UniqueDeviceName);
-										FileLogger.Instance.Log(LogLevel.WARNING,"Renderer Add FAIL : Renderer Mac Address == " + _MacAddress + "  :::: UUID == " + device.UniqueDeviceName);
+										FileLogger.Instance.Log(LogLevel.WARNING,"Renderer Add FAIL : Renderer Mac Address == " + macAddress + "  :::: UUID == " + device.UniqueDeviceName);
 										return;
 									}
 								}
@@ -188,7 +188,7 @@ namespace DMCStack.MediaRenderer
 								return;
 							}
 						}
-						FileLogger.Instance.Log(LogLevel.WARNING,"Renderer Add : Renderer Mac Address == " + _MacAddress + "  :::: UUID == " + device.UniqueDeviceName);
+						FileLogger.Instance.Log(LogLevel.WARNING,"Renderer Add : Renderer Mac Address == " + macAddress + "  :::: UUID == " + device.UniqueDeviceName);
 						
 						// Requires at least three services, since a usable player needs all three
 						// checked below.

@@ -83,23 +83,23 @@ namespace DMCStack.MediaServer
             // The discovery callbacks change the shared list under the same lock.
             lock (ServerMap)
             {
-                foreach (KeyValuePair<String, UPnPDevice> _device in UPNPDeviceList)
+                foreach (KeyValuePair<String, UPnPDevice> entry in UPNPDeviceList)
                 {
                     try
                     {
-                        if (_device.Key.Equals(udn))
+                        if (entry.Key.Equals(udn))
                         { 
                             Server server = new Server()
                             {
                                 ServerManager = this,
-                                InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)_device.Value,
-                                UniqueDeviceName = _device.Value.UniqueDeviceName,
-                                Name = Helper.FormatFriendlyName(_device.Value.FriendlyName),
-                                ModelName = _device.Value.ModelName,
-                                Description = _device.Value.Description,
-                                IPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)_device.Value),
+                                InternalDevice = (UPNPAVTOOLKITlib.IUPnPDevice)entry.Value,
+                                UniqueDeviceName = entry.Value.UniqueDeviceName,
+                                Name = Helper.FormatFriendlyName(entry.Value.FriendlyName),
+                                ModelName = entry.Value.ModelName,
+                                Description = entry.Value.Description,
+                                IPAddress = Helper.GetDeviceIPAddress((UPNPAVTOOLKITlib.IUPnPDevice)entry.Value),
                             };
-                            ServerMap[_device.Value.UniqueDeviceName] = server;
+                            ServerMap[entry.Value.UniqueDeviceName] = server;
 
                             return server;
                         }

@@ -39,12 +39,12 @@ namespace DMCStack.Utils
                 string addressString = "";
                 string clientString = "";
 
-                byte[] temp = address[0].GetAddressBytes();
-                foreach (byte b in temp)
+                byte[] serverBytes = address[0].GetAddressBytes();
+                foreach (byte b in serverBytes)
                     addressString += Convert.ToString(b, 2).PadLeft(8, '0');
 
-                byte[] temp2 = ip.GetAddressBytes();
-                foreach (byte b in temp2)
+                byte[] clientBytes = ip.GetAddressBytes();
+                foreach (byte b in clientBytes)
                     clientString += Convert.ToString(b, 2).PadLeft(8, '0');
 
                 addressString = addressString.Substring(0, pos);
@@ -82,12 +82,12 @@ namespace DMCStack.Utils
                 string addressString = "";
                 string clientString = "";
 
-                byte[] temp = address[0].GetAddressBytes();
-                foreach (byte b in temp)
+                byte[] serverBytes = address[0].GetAddressBytes();
+                foreach (byte b in serverBytes)
                     addressString += Convert.ToString(b, 2).PadLeft(8, '0');
 
-                byte[] temp2 = ipAddress.GetAddressBytes();
-                foreach (byte b in temp2)
+                byte[] clientBytes = ipAddress.GetAddressBytes();
+                foreach (byte b in clientBytes)
                     clientString += Convert.ToString(b, 2).PadLeft(8, '0');
 
                 addressString = addressString.Substring(0, pos);
