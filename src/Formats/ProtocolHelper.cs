@@ -222,8 +222,8 @@ namespace DMCStack.Formats
 			if (a.Size == b.Size)
 				return 0;
 
-            double aAspectRatio = Math.Truncate(((double)a.Size.Width / (double)a.Size.Height) * 10) / 10;
-            double bAspectRatio = Math.Truncate(((double)b.Size.Width / (double)b.Size.Height) * 10) / 10;
+            double aAspectRatio = Math.Truncate(((double)a.Size.Width / a.Size.Height) * 10) / 10;
+            double bAspectRatio = Math.Truncate(((double)b.Size.Width / b.Size.Height) * 10) / 10;
 			if (aAspectRatio == bAspectRatio)
 			{
 				if (a.Size.Height * a.Size.Width >= b.Size.Height * b.Size.Width)
