@@ -243,8 +243,6 @@ namespace DMCStack.MediaServer
                         if (ContainerValidator.FromServer(InternalDevice).IsValid(obj.Id))
                             items.Add(new LibraryContainer(this, obj));
                     }
-
-                    Marshal.ReleaseComObject(objlist);
                 }
 
                 items.Sort(SortContainerByName);
@@ -407,8 +405,6 @@ namespace DMCStack.MediaServer
                         if (ContainerValidator.FromServer(InternalDevice).IsValid(obj.Id))
                             items.Add(new LibraryContainer(this, obj));
                     }
-
-                    Marshal.ReleaseComObject(objlist);
                 }
 
                 items.Sort(SortContainerByName);
